@@ -42,7 +42,7 @@ namespace OpcUaGateway
             MainViewModel mainViewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<MainViewModel>();
             // RevTimer on the shared MainViewModel starts only once this window has loaded, not at
             // construction.
-            mainViewModel.RevTimer.Start();
+            mainViewModel.timer.Start();
         }
     }
 }

@@ -3,8 +3,8 @@ using System.Windows;
 using System.Threading;
 using System.Globalization;
 using System.Threading;
-using OpcUaGateway.Service;
 using OpcUaGateway.Common;
+using OpcUaGateway.Dao;
 using OpcUaGateway.Manager;
 using OpcUaGateway.Entity;
 
@@ -30,6 +30,9 @@ namespace OpcUaGateway
             }
             try
             {
+                //建表，之后才读取配置
+                SugarDao.CreateTable();
+                SugarDao.CreateModbusTable();
                 #region 从配置文件读取语言并按最先执行的语言设置执行。
                 ConfigManager manager = new ConfigManager();
                 Config model = manager.GetConfig(Constants.ConfigCodeLanguage);

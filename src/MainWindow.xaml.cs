@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Media;
 using System.IO.Ports;
-using OpcUaGateway.Maps;
 using OpcUaGateway.Common;
 using OpcUaGateway.Manager;
 using System.Net.Sockets;
@@ -90,7 +89,7 @@ namespace OpcUaGateway
                 // an expired trial never starts it here.
                 if (aboutViewModel.CanUseDay > 0)
                 {
-                    serverViewModel.OnAutoStart();
+                    serverViewModel.StartServer();
                     //如果试用期未过,则显示试用剩余天数提示
                     Dispatcher.Invoke(() => ExpireWarning(aboutViewModel.CanUseDay));
                     // Returning here keeps the activation prompt from also appearing during the
@@ -107,7 +106,7 @@ namespace OpcUaGateway
                 aboutViewModel.IsActive = true;
                 // An activated machine gets no trial bookkeeping, so the registry trial value is
                 // neither read nor written.
-                serverViewModel.OnAutoStart();
+                serverViewModel.StartServer();
             }
         }
 
@@ -249,7 +248,7 @@ namespace OpcUaGateway
             ServerViewModel serverViewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<ServerViewModel>();
             // The OPC connection is dropped explicitly before Environment.Exit, because normal
             // window closing is always cancelled.
-            serverViewModel.DisConnect();
+            serverViewModel.ShutdownServer();
             if (_taskbarIcon != null)
             {
                 // Disposing the tray icon before exiting keeps a stale icon from remaining in the

@@ -265,6 +265,15 @@ namespace OpcUaGateway {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Delete Node.
+        /// </summary>
+        public static string DeleteNode {
+            get {
+                return ResourceManager.GetString("DeleteNode", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Discrete.
         /// </summary>
         public static string DiscreteInput {
@@ -279,6 +288,15 @@ namespace OpcUaGateway {
         public static string EquipKey {
             get {
                 return ResourceManager.GetString("EquipKey", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Error.
+        /// </summary>
+        public static string Errmsg {
+            get {
+                return ResourceManager.GetString("Errmsg", resourceCulture);
             }
         }
         
@@ -324,6 +342,15 @@ namespace OpcUaGateway {
         public static string ExpireWarning3 {
             get {
                 return ResourceManager.GetString("ExpireWarning3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Certificate files (*.der)|*.der.
+        /// </summary>
+        public static string Filter {
+            get {
+                return ResourceManager.GetString("Filter", resourceCulture);
             }
         }
         
@@ -387,6 +414,87 @@ namespace OpcUaGateway {
         public static string LastContactTime {
             get {
                 return ResourceManager.GetString("LastContactTime", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Big Endian.
+        /// </summary>
+        public static string ModbusEndianTypeBig {
+            get {
+                return ResourceManager.GetString("ModbusEndianTypeBig", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Little Endian.
+        /// </summary>
+        public static string ModbusEndianTypeLittle {
+            get {
+                return ResourceManager.GetString("ModbusEndianTypeLittle", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter an IP address!.
+        /// </summary>
+        public static string ModbusWarning {
+            get {
+                return ResourceManager.GetString("ModbusWarning", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter a port!.
+        /// </summary>
+        public static string ModbusWarning1 {
+            get {
+                return ResourceManager.GetString("ModbusWarning1", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Please enter a COM port!.
+        /// </summary>
+        public static string ModbusWarning2 {
+            get {
+                return ResourceManager.GetString("ModbusWarning2", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device added.
+        /// </summary>
+        public static string ModbusWarning3 {
+            get {
+                return ResourceManager.GetString("ModbusWarning3", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to add the device.
+        /// </summary>
+        public static string ModbusWarning4 {
+            get {
+                return ResourceManager.GetString("ModbusWarning4", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Device updated.
+        /// </summary>
+        public static string ModbusWarning5 {
+            get {
+                return ResourceManager.GetString("ModbusWarning5", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Failed to save the device: .
+        /// </summary>
+        public static string ModbusWarning6 {
+            get {
+                return ResourceManager.GetString("ModbusWarning6", resourceCulture);
             }
         }
         
@@ -490,6 +598,15 @@ namespace OpcUaGateway {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Node deleted.
+        /// </summary>
+        public static string NodeWarning4 {
+            get {
+                return ResourceManager.GetString("NodeWarning4", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Offline Activation.
         /// </summary>
         public static string OfflineActivation {
@@ -508,6 +625,15 @@ namespace OpcUaGateway {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to OK.
+        /// </summary>
+        public static string Ok {
+            get {
+                return ResourceManager.GetString("Ok", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Ro.
         /// </summary>
         public static string OnlyRead {
@@ -517,11 +643,29 @@ namespace OpcUaGateway {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to OpcUaNodes.xml.
+        /// </summary>
+        public static string opcServerNodeXml {
+            get {
+                return ResourceManager.GetString("opcServerNodeXml", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to OPC UA Port.
         /// </summary>
         public static string OpcUaPort {
             get {
                 return ResourceManager.GetString("OpcUaPort", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to OpcUaNodes.
+        /// </summary>
+        public static string opcXmlNodeRootName {
+            get {
+                return ResourceManager.GetString("opcXmlNodeRootName", resourceCulture);
             }
         }
         

@@ -47,6 +47,12 @@ namespace OpcUaGateway.Common
 			isExit = false;
 		}
 		/// <summary>
+		/// 供采集节点使用：日志按级别写入同一目录，logType 只标明来源
+		/// </summary>
+		public Logger(LogType logType):this()
+		{
+		}
+		/// <summary>
 		/// 设置日志目录并启动写文件线程  
 		/// </summary>
 		/// <param name="logDir"></param>

@@ -18,8 +18,8 @@ public partial class ModbusPage : FluentWindow
         DataContext = modbusVm;
         // The dialog and snackbar hosts must be set after DataContext, or the view model's
         // services have nowhere to show.
-        modbusVm.DialogService.SetDialogHost(MyContentPresenter); //为viewmodel服务初始化
-        modbusVm.SnackBarService.SetSnackbarPresenter(MySnackbarPresenter);
+        modbusVm._contentDialogService.SetDialogHost(MyContentPresenter); //为viewmodel服务初始化
+        modbusVm._snackbarService.SetSnackbarPresenter(MySnackbarPresenter);
     }
 
     public ModbusPage(ModbusInfo modbus)
@@ -29,7 +29,7 @@ public partial class ModbusPage : FluentWindow
         var modbusVm = new ModbusViewModel(modbus == null ? new ModbusInfo() : modbus, true);
         //新增的时候 默认记录日志
         DataContext = modbusVm;
-        modbusVm.DialogService.SetDialogHost(MyContentPresenter); //为viewmodel服务初始化
-        modbusVm.SnackBarService.SetSnackbarPresenter(MySnackbarPresenter);
+        modbusVm._contentDialogService.SetDialogHost(MyContentPresenter); //为viewmodel服务初始化
+        modbusVm._snackbarService.SetSnackbarPresenter(MySnackbarPresenter);
     }
 }

@@ -127,11 +127,11 @@ namespace OpcUaGateway.SCADA
             {
                 if (item.Name == name)
                 {
-                    if (item.CollectorTokenSource != null)
+                    if (item.oldCts != null)
                     {
-                        item.CollectorTokenSource.Cancel();
+                        item.oldCts.Cancel();
                     }
-                    item.CollectorTokenSource = null;
+                    item.oldCts = null;
                     if (item.CommunicationClient != null)
                     {
                         item.CommunicationClient.Dispose();
@@ -403,7 +403,7 @@ namespace OpcUaGateway.SCADA
         private void CheckWriteDataType<T>(Node node, T value)
         {
             string tempStr = node.DataType.ToString();
-            tempStr = tempStr == "Boolean" ? "bool" : tempStr;
+            tempStr = tempStr == "Float" ? "Single" : tempStr;
             Type tempType = Type.GetType("System." + tempStr);
             if (!node.IsArrary)
             {
@@ -531,12 +531,12 @@ namespace OpcUaGateway.SCADA
                 }
                 // The previous loop is cancelled before a new source is made, so each device runs
                 // one collect loop at a time.
-                item.CollectorTokenSource.Cancel();
-                item.CollectorTokenSource = null;
-                item.CollectorTokenSource = new CancellationTokenSource();
+                item.oldCts.Cancel();
+                item.oldCts = null;
+                item.oldCts = new CancellationTokenSource();
                 // Passing the token to StartNew keeps the task from starting if the token is
                 // cancelled first. The returned task is not awaited.
-                _ = item.CollectorTaskFactory.StartNew(() => item.CollectLoop(item.CollectorTokenSource.Token), item.CollectorTokenSource.Token);
+                _ = item.taskFactory.StartNew(() => item.Update(item.oldCts.Token), item.oldCts.Token);
             }
         }
 
@@ -550,8 +550,8 @@ namespace OpcUaGateway.SCADA
             {
                 foreach (var item in _equips)
                 {
-                    item.CollectorTokenSource.Cancel();
-                    item.CollectorTokenSource = null;
+                    item.oldCts.Cancel();
+                    item.oldCts = null;
                     item.CommunicationClient.Dispose();
                 }
 

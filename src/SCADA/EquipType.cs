@@ -36,7 +36,11 @@ namespace OpcUaGateway.SCADA
         /// <summary>
         /// The ini file
         /// </summary>
-        IniFile = 7
+        IniFile = 7,
+        /// <summary>
+        /// The siemens S7-200 plc
+        /// </summary>
+        Siemens200 = 8
     }
 
 }

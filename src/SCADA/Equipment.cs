@@ -171,7 +171,7 @@ namespace OpcUaGateway.SCADA
                             {
                                 switch (node.CollectDataType)
                                 {
-                                    case CollectDataTypes.Read:
+                                    case CollectDataType.Polling:
                                         CommunicationClient.ReadValue(node);
                                         // A 10 ms pause separates consecutive reads to the same
                                         // device.
@@ -264,9 +264,9 @@ namespace OpcUaGateway.SCADA
                                 // Logs the error only on the first failure after success, or if
                                 // this node has not logged yet, so a node failing every cycle does
                                 // not flood the log.
-                                if (node.IsCollectSuccess || node.IsLog == false)
+                                if (node.IsCollectSuccess || node.IsPushed == false)
                                 {
-                                    node.IsLog = true;
+                                    node.IsPushed = true;
                                     node.IsCollectSuccess = false;
                                     log.Error(Strings.CollectionNode + node.Name + Strings.Exception + e.Message + e.StackTrace);
                                 }

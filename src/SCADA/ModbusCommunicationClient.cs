@@ -80,7 +80,7 @@ namespace OpcUaGateway.SCADA
                     }
                 }
             }
-            else if (node.ModbusRegisterType == ModbusRegisterType.HoldRegister || node.ModbusRegisterType == ModbusRegisterType.InputRegister)
+            else if (node.ModbusRegisterType == ModbusRegisterType.HoldingRegister || node.ModbusRegisterType == ModbusRegisterType.InputRegister)
             {
                 if (node.DataType == DataType.Boolean)
                 {
@@ -92,7 +92,7 @@ namespace OpcUaGateway.SCADA
                         int registerLength = node.ArraryLength % 16 > 0 ? node.ArraryLength / 16 + 1 : node.ArraryLength / 16;
                         // Holding registers go through the batched reader. Input registers are
                         // read in one request of the full length.
-                        int[] bitInt = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? ModbusRead_internal(node.NumericIdentifier, registerLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, registerLength);
+                        int[] bitInt = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? ModbusRead_internal(node.NumericIdentifier, registerLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, registerLength);
                         bool[] bitArray = new bool[registerLength * 16];
                         for (int i = 0; i < bitInt.Length; i++)
                         {
@@ -113,7 +113,7 @@ namespace OpcUaGateway.SCADA
                     }
                     else
                     {
-                        int[] bitInt = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1);
+                        int[] bitInt = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1);
                         // A single flag stored in a register is taken from bit 0 only; the other
                         // 15 bits are ignored.
                         node.Value = ((bitInt[0] >> 0) & 1) == 1;
@@ -123,7 +123,7 @@ namespace OpcUaGateway.SCADA
                 {
                     if (node.IsArrary)
                     {
-                        int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? ModbusRead_internal(node.NumericIdentifier, node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, node.ArraryLength);
+                        int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? ModbusRead_internal(node.NumericIdentifier, node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, node.ArraryLength);
                         if (intValue != null && intValue.Length > 0)
                         {
                             if (node.DataType == DataType.Int16)
@@ -171,13 +171,13 @@ namespace OpcUaGateway.SCADA
                     else
                     {
                         if (node.DataType == DataType.Int16)
-                            node.Value = (short)(node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
+                            node.Value = (short)(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
                         else if (node.DataType == DataType.UInt16)
-                            node.Value = (ushort)(node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
+                            node.Value = (ushort)(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
                         else if (node.DataType == DataType.Byte)
-                            node.Value = (byte)(node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
+                            node.Value = (byte)(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
                         else if (node.DataType == DataType.SByte)
-                            node.Value = (sbyte)(node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
+                            node.Value = (sbyte)(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 1)[0] : modbusClient.ReadInputRegisters(node.NumericIdentifier, 1)[0]);
                     }
                 }
                 else if (node.DataType == DataType.Float || node.DataType == DataType.Int32 || node.DataType == DataType.UInt32)
@@ -186,7 +186,7 @@ namespace OpcUaGateway.SCADA
                     {
                         // Two consecutive registers are combined into one 32-bit value in the
                         // configured word order.
-                        var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 2) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 2);
+                        var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 2) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 2);
                         if (node.DataType == DataType.Float)
                             node.Value = EasyModbus.ModbusClient.ConvertRegistersToFloat(intValue, registerOrder);
                         else if (node.DataType == DataType.Int32)
@@ -197,7 +197,7 @@ namespace OpcUaGateway.SCADA
                     }
                     else
                     {
-                        int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? ModbusRead_internal(node.NumericIdentifier, 2 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 2 * node.ArraryLength);
+                        int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? ModbusRead_internal(node.NumericIdentifier, 2 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 2 * node.ArraryLength);
                         if (node.DataType == DataType.Float)
                         {
                             var values = new float[node.ArraryLength];
@@ -238,7 +238,7 @@ namespace OpcUaGateway.SCADA
                     {
                         if (!node.IsArrary)
                         {
-                            var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 4) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4);
+                            var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 4) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4);
                             {
                                 node.Value = EasyModbus.ModbusClient.ConvertRegistersToDouble(intValue, registerOrder);
                             }
@@ -246,7 +246,7 @@ namespace OpcUaGateway.SCADA
                         }
                         else
                         {
-                            int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? ModbusRead_internal(node.NumericIdentifier, 4 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4 * node.ArraryLength);
+                            int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? ModbusRead_internal(node.NumericIdentifier, 4 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4 * node.ArraryLength);
                             {
                                 var values = new double[node.ArraryLength];
 
@@ -264,7 +264,7 @@ namespace OpcUaGateway.SCADA
                     {
                         if (!node.IsArrary)
                         {
-                            var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 4) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4);
+                            var intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, 4) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4);
                             if (node.DataType == DataType.Int64)
                                 node.Value = EasyModbus.ModbusClient.ConvertRegistersToLong(intValue, registerOrder);
                             else if (node.DataType == DataType.UInt64)
@@ -272,7 +272,7 @@ namespace OpcUaGateway.SCADA
                         }
                         else
                         {
-                            int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? ModbusRead_internal(node.NumericIdentifier, 4 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4 * node.ArraryLength);
+                            int[] intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? ModbusRead_internal(node.NumericIdentifier, 4 * node.ArraryLength) : modbusClient.ReadInputRegisters(node.NumericIdentifier, 4 * node.ArraryLength);
 
                             if (node.DataType == DataType.Int64)
                             {
@@ -306,7 +306,7 @@ namespace OpcUaGateway.SCADA
                         // per register. For example, a length of 5 reads 3 registers and decodes 6
                         // characters. Everything from the first NUL onward is cut off, so padding
                         // never reaches the node value.
-                        var stringValue = EasyModbus.ModbusClient.ConvertRegistersToString(node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2) : modbusClient.ReadInputRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2), 0, node.StringLength + node.StringLength % 2);
+                        var stringValue = EasyModbus.ModbusClient.ConvertRegistersToString(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2) : modbusClient.ReadInputRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2), 0, node.StringLength + node.StringLength % 2);
                         var hasEmptyStrIndex = stringValue.IndexOf('\0');
                         if (hasEmptyStrIndex >= 0)
                         {
@@ -332,14 +332,14 @@ namespace OpcUaGateway.SCADA
                             {
                                 if (i == count - 1)
                                 {
-                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, startRegCount % 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, startRegCount % 120))
+                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, startRegCount % 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, startRegCount % 120))
                                     {
                                         datas.Add(item);
                                     }
                                 }
                                 else
                                 {
-                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, 120))
+                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, 120))
                                     {
                                         datas.Add(item);
                                     }
@@ -349,7 +349,7 @@ namespace OpcUaGateway.SCADA
                         }
                         else
                         {
-                            intValue = node.ModbusRegisterType == ModbusRegisterType.HoldRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, startRegCount) : modbusClient.ReadInputRegisters(node.NumericIdentifier, startRegCount);
+                            intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, startRegCount) : modbusClient.ReadInputRegisters(node.NumericIdentifier, startRegCount);
                         }
 
 
@@ -371,6 +371,31 @@ namespace OpcUaGateway.SCADA
                     }
                 }
 
+            }
+        }
+
+        /// <summary>
+        /// Modbus 没有订阅，节点都靠轮询读取
+        /// </summary>
+        public void ReceiveNotifications(List<Node> nodes)
+        {
+        }
+
+        /// <summary>
+        /// 按寄存器类型名读取：args 为起始地址和数量
+        /// </summary>
+        public T ReadValue<T>(string stringIdentifier, int[] args)
+        {
+            switch ((ModbusRegisterType)Enum.Parse(typeof(ModbusRegisterType), stringIdentifier))
+            {
+                case ModbusRegisterType.Coil:
+                    return (T)(object)modbusClient.ReadCoils(args[0], args[1]);
+                case ModbusRegisterType.HoldingRegister:
+                    return (T)(object)ModbusRead_internal(args[0], args[1]);
+                case ModbusRegisterType.InputRegister:
+                    return (T)(object)modbusClient.ReadInputRegisters(args[0], args[1]);
+                default:
+                    throw new Exception(PririNor.MultiLanguage.str.u4e0du652fu6301u7684u6570u636eu7c7bu578b);
             }
         }
 
@@ -405,7 +430,7 @@ namespace OpcUaGateway.SCADA
             }
             else
             {
-                if (node.ModbusRegisterType == ModbusRegisterType.HoldRegister)
+                if (node.ModbusRegisterType == ModbusRegisterType.HoldingRegister)
                 {
                     if (node.DataType == DataType.Boolean)
                     {

@@ -3,6 +3,8 @@ using System.Collections;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Xml.Serialization;
+using Microsoft.Extensions.Logging;
+using OpcUaGateway.Common;
 using OpcUaGateway.Core;
 
 namespace OpcUaGateway.SCADA;

@@ -66,6 +66,14 @@ public class OpcUaCommunicationClient : ICommunicationClient, IDisposable
     }
 
     /// <summary>
+    ///     按节点id读取值，args 不使用
+    /// </summary>
+    public T ReadValue<T>(string stringIdentifier, int[] args)
+    {
+        return (T)_client.Read(stringIdentifier);
+    }
+
+    /// <summary>
     ///     接收订阅通知 由事件驱动处理
     /// </summary>
     /// <param name="nodes"></param>
@@ -112,7 +120,7 @@ public class OpcUaCommunicationClient : ICommunicationClient, IDisposable
 
         var rs = _client.Write(node.StringIdentifier, value);
 
-        // Any status other than Success becomes an exception naming the node.
-        if (rs != StatusCode.Success) throw new Exception($"{node.Name} 写入失败" + $":{rs}");
+        // Any status other than Good becomes an exception naming the node.
+        if (rs != StatusCode.Good) throw new Exception($"{node.Name} 写入失败" + $":{rs}");
     }
 }

@@ -206,11 +206,11 @@ namespace OpcUaGateway.ViewModel
                         {
                             aboutVM.IsActive = true;
                             ServerViewModel vm = ServiceLocator.Current.GetInstance<ServerViewModel>();
-                            // When the server reports started, OpcUaStart is called again so it
+                            // When the server reports started, StartServer is called again so it
                             // runs under the activated state.
                             if (vm.OpcUaStatus == Cons.Started)
                             {
-                                vm.OpcUaStart();
+                                vm.StartServer();
                             }
 
                             MessageBox msgBox = new MessageBox()

@@ -1,9 +1,9 @@
 using CommonServiceLocator;
 using Microsoft.Win32;
+using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
 using OpcUaGateway.Common;
 using OpcUaGateway.Entity;
-using OpcUaGateway.Log;
 using OpcUaGateway.Manager;
 using OpcUaGateway.Pages;
 using OpcUaGateway.SCADA;
@@ -27,7 +27,7 @@ namespace OpcUaGateway.ViewModel
 {
     public class MainViewModel : ViewModelBase
     {
-        readonly BLog log = new BLog();
+        readonly Logger log = new Logger();
         IList<ModbusInfo>
         modbuses;
 
@@ -133,7 +133,7 @@ namespace OpcUaGateway.ViewModel
                             aboutViewModel.IsActive = true;
                             ServerViewModel serverViewModel = ServiceLocator.Current.GetInstance<ServerViewModel>();
                             if (serverViewModel.OpcUaStatus == BConstants.StartServer || serverViewModel.OpcUaStatus == BConstants.PauseServer)
-                                serverViewModel.OnExecute();
+                                serverViewModel.StartServer();
                             System.Windows.Application.Current.Dispatcher.Invoke(() =>
                             {
                                 new Wpf.Ui.Controls.MessageBox
@@ -190,7 +190,7 @@ namespace OpcUaGateway.ViewModel
                         Parity = modbus.Parity,
                         StopBits = modbus.StopBits,
                         BaudRate = modbus.BaudRate,
-                        HighLowBit = (modbus.EndianType != default(ModbusEndian) ? 1u : 0u),
+                        HighLowBit = (modbus.EndianType != default(ModbusEndianType) ? 1 : 0),
                         RefreshInterval = modbus.RefreshInterval,
                     };
                     equipment.ConnectedStatusChanged += (sender, connected) => {
@@ -408,7 +408,7 @@ namespace OpcUaGateway.ViewModel
                         modNode.NumericIdentifier = node.ModbusAddress;
                         if (node.ModbusRegisterType == Entity.ModbusRegisterType.Coil)
                             modNode.ModbusRegisterType = SCADA.ModbusRegisterType.Coil;
-                        else if (node.ModbusRegisterType == Entity.ModbusRegisterType.Holding)
+                        else if (node.ModbusRegisterType == Entity.ModbusRegisterType.HoldingRegister)
                             modNode.ModbusRegisterType = SCADA.ModbusRegisterType.HoldingRegister;
                         else if (node.ModbusRegisterType == Entity.ModbusRegisterType.DiscreteInput)
                             modNode.ModbusRegisterType = SCADA.ModbusRegisterType.DiscreteInput;

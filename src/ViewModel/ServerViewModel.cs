@@ -107,10 +107,6 @@ namespace OpcUaGateway.ViewModel
 
         private void StartServer(object obj)
         {
-            // The poller is aborted before the restart. Once a Thread object has been aborted it
-            // cannot be started again, so the later thread?.Start() throws, and the catch block
-            // reports that as a start failure.
-            thread?.Abort();
             StartServer();
 
         }
@@ -138,17 +134,19 @@ namespace OpcUaGateway.ViewModel
                 timer.Elapsed += this.OnTimerElapsed;
                 timer.Start();
                 OpcUaStatus = Language.Strings.ServerViewModel_2;
-                // Starting the same Thread a second time throws ThreadStateException. Because of
-                // that, a second call to StartServer lands in the catch block.
-                thread?.Start();
+                // The session poller keeps running across restarts, so it is started only once.
+                if (thread != null && thread.ThreadState.HasFlag(System.Threading.ThreadState.Unstarted))
+                {
+                    thread.Start();
+                }
 
                 Task.Run(() =>
                 {
-                    // The delay gives the server time to settle before MainViewModel refreshes its
-                    // button state from this thread-pool thread.
+                    // The delay gives the server time to settle before MainViewModel sets up the
+                    // gateway from this thread-pool thread.
                     Thread.Sleep(500);
                     MainViewModel mainViewModel = ServiceLocator.Current.GetInstance<MainViewModel>();
-                    mainViewModel.UpdateBtnState();
+                    mainViewModel.Timer_Elapsed();
                 });
             }
             catch (Exception ex)
@@ -156,13 +154,20 @@ namespace OpcUaGateway.ViewModel
                 OpcUaStatus = Language.Strings.ServerViewModel_3;
                 log.LogError(Language.Strings.ServerViewModel_4 + ex.Message);
 
-                // The snackbar has to be shown on the UI thread, because StartServer may be called
-                // from elsewhere.
-                Application.Current.Dispatcher.Invoke(() =>
-                {
-                    SnackbarService.Show(Language.Strings.ServerViewModel_5, ex.Message, Wpf.Ui.Controls.ControlAppearance.Danger, TimeSpan.FromSeconds(5));
-                });
+                ShowStartError(ex);
             }
+        }
+
+        /// <summary>
+        /// The snackbar has to be shown on the UI thread, because StartServer may be called from
+        /// elsewhere. Kept apart from StartServer, which runs without a window.
+        /// </summary>
+        private void ShowStartError(Exception ex)
+        {
+            Application.Current.Dispatcher.Invoke(() =>
+            {
+                SnackbarService.Show(Language.Strings.ServerViewModel_5, ex.Message, Wpf.Ui.Controls.ControlAppearance.Danger, TimeSpan.FromSeconds(5));
+            });
         }
 
         private void OnTimerElapsed(object sender, ElapsedEventArgs e)
