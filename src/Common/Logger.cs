@@ -49,7 +49,7 @@ namespace OpcUaGateway.Common
 		/// <summary>
 		/// 供采集节点使用：日志按级别写入同一目录，logType 只标明来源
 		/// </summary>
-		public Logger(LogType logType):this()
+		internal Logger(LogType logType):this()
 		{
 		}
 		/// <summary>
