@@ -1,10 +1,21 @@
 using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using OpcUaGateway.Common;
+using OpcUaGateway.Core;
+using OpcUaGateway.Entity;
 using OpcUaGateway.Language;
+using OpcUaGateway.Manager;
+using OpcUaGateway.Server;
 using OpcUaGateway.ViewModel;
 using Xunit;
 
 namespace OpcUaGateway.Tests
 {
+    /// <summary> The OPC UA server as ServerViewModel starts it, with the gateway's own client. </summary>
     public class ServerTests
     {
         private const string Nodes =
@@ -23,6 +34,26 @@ namespace OpcUaGateway.Tests
             return server;
         }
 
+        private static SampleApplication ApplicationOf(ServerViewModel server)
+        {
+            return (SampleApplication)typeof(ServerViewModel).GetField("application", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(server);
+        }
+
+        private static bool PortIsFree(int port)
+        {
+            try
+            {
+                var listener = new TcpListener(IPAddress.Any, port);
+                listener.Start();
+                listener.Stop();
+                return true;
+            }
+            catch (SocketException)
+            {
+                return false;
+            }
+        }
+
         [Fact]
         public void StartPublishesTheNodeFileWithItsTypes()
         {
@@ -36,6 +67,131 @@ namespace OpcUaGateway.Tests
                 Assert.Equal(new float[3], client.Read("ns=2;s=Plant.Line.Samples"));
                 Assert.Equal(true, client.Read("ns=2;s=Plant.Line.Locked"));
             }
+        }
+
+        [Fact]
+        public void TheSavedPortIsTheOneTheNextServerListensOn()
+        {
+            ConfigViewModel config = Program.Locator.ConfigViewModel;
+            int port = Program.FreePort();
+            config.OpcUaServerPort = port;
+            var next = new ServerViewModel(new Logger());
+            config.OpcUaServerPort = 7718;
+            Program.WriteNodes(Nodes);
+            next.StartServer();
+            try
+            {
+                Assert.EndsWith(":" + port, next.OpcEndpoint);
+                using (OpcUaClient client = Program.Connect(port))
+                {
+                    Assert.Equal((short)5, client.Read("ns=2;s=Plant.Line.Speed"));
+                }
+            }
+            finally
+            {
+                next.ShutdownServer();
+            }
+        }
+
+        [Fact]
+        public void RestartEndsStartedOnTheSamePortAndShutdownFreesIt()
+        {
+            ServerViewModel server = Start();
+            server.RestartOpcUaServerCommand.Execute(null);
+            server.RestartOpcUaServerCommand.Execute(null);
+            Assert.Equal(Strings.ServerViewModel_2, server.OpcUaStatus);
+            using (OpcUaClient client = Program.Connect(7718))
+            {
+                Assert.True(client.IsConnected);
+            }
+            server.ShutdownServer();
+            Assert.Equal(Strings.ServerViewModel_6, server.OpcUaStatus);
+            Assert.True(PortIsFree(7718));
+        }
+
+        [Fact]
+        public void LoginTakesRootAndStoredUsersAndAnonymousOnlyWhenSwitchedOn()
+        {
+            Start();
+            var users = new UserManager();
+            users.Add(new User { Name = "operator", Password = "secret", Created = DateTime.Now });
+            users.Add(new User { Name = "viewer", Password = "secret", IsOnlyRead = true, Created = DateTime.Now });
+            Program.Locator.ConfigViewModel.AnonymousToken = false;
+
+            using (Program.Connect(7718))
+            using (Program.Connect(7718, "operator", "secret"))
+            {
+            }
+            Assert.Throws<Exception>(() => Program.Connect(7718, "operator", "wrong"));
+            Assert.Throws<Exception>(() => Program.Connect(7718, "viewer", "secret"));
+            Assert.Throws<Exception>(() => Program.Connect(7718, null));
+
+            Program.Locator.ConfigViewModel.AnonymousToken = true;
+            using (OpcUaClient anonymous = Program.Connect(7718, null))
+            {
+                Assert.True(anonymous.IsConnected);
+            }
+            Program.Locator.ConfigViewModel.AnonymousToken = false;
+        }
+
+        [Fact]
+        public void ALoggedInClientStandsInTheSessionsUntilItDisconnects()
+        {
+            SampleApplication application = ApplicationOf(Start());
+            using (Program.Connect(7718))
+            {
+                OpcUaSession session = Assert.Single(application.OpcUaSessions);
+                Assert.StartsWith("127.0.0.1:", session.Endpoint);
+                Assert.Equal("Session0", session.SessionName);
+                Assert.Equal(UserIdentityTokenType.UserNameIdentityToken, session.UserIdentityTokenType);
+            }
+            Assert.True(Program.Eventually(() => application.OpcUaSessions.Count == 0));
+        }
+
+        [Fact]
+        public void AWrittenValueIsReadBackByEveryClient()
+        {
+            Start();
+            using (OpcUaClient writer = Program.Connect(7718))
+            using (OpcUaClient reader = Program.Connect(7718))
+            {
+                Assert.Equal(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Speed", (short)42));
+                Assert.Equal(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Samples", new float[] { 1.5f, 2, 3 }));
+                Assert.Equal((short)42, writer.Read("ns=2;s=Plant.Line.Speed"));
+                Assert.Equal((short)42, reader.Read("ns=2;s=Plant.Line.Speed"));
+                Assert.Equal(new float[] { 1.5f, 2, 3 }, reader.Read("ns=2;s=Plant.Line.Samples"));
+
+                Assert.Throws<Exception>(() => reader.Read("ns=2;s=Plant.Line.Missing"));
+                // Writable="0" in the node file makes the variable read-only.
+                Assert.NotEqual(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Locked", false));
+                Assert.Equal(true, reader.Read("ns=2;s=Plant.Line.Locked"));
+            }
+        }
+
+        [Fact]
+        public void TheFirstStartWritesTheCertificateAndTheNextLoadsIt()
+        {
+            File.Delete(Consts.ServerCertificatePath);
+            File.Delete(Consts.ServerKeyPath);
+            ServerViewModel server = Start();
+            Assert.True(File.Exists(Consts.ServerCertificatePath));
+            Assert.True(File.Exists(Consts.ServerKeyPath));
+            string first = ApplicationOf(server).ApplicationCertificate.Thumbprint;
+
+            server.StartServer();
+            Assert.Equal(first, ApplicationOf(server).ApplicationCertificate.Thumbprint);
+            Assert.NotNull(ApplicationOf(server).ApplicationPrivateKey);
+        }
+
+        [Fact]
+        public void ANodeFileWithAnUnknownDataTypeFailsTheStartAndLeavesThePortFree()
+        {
+            ServerViewModel server = Program.Locator.ServerViewModel;
+            Program.WriteNodes("<TopElement Name=\"Bad\"><Element Name=\"X\" DataType=\"Decimal\" Writable=\"1\" Array=\"-1\" /></TopElement>");
+            // The failure is shown in the window's snackbar, which needs WPF: here that last step throws.
+            Assert.Throws<FileNotFoundException>(() => server.StartServer());
+            Assert.Equal(Strings.ServerViewModel_3, server.OpcUaStatus);
+            Assert.True(PortIsFree(7718));
         }
     }
 }
