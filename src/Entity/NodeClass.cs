@@ -210,7 +210,7 @@ namespace OpcUaGateway.Entity
                     ModbusRegisterType = ModbusRegisterType.DiscreteInput;
                 }
                 this.ModbusAddress = int.Parse(element.Attribute("ModbusAddress")?.Value);
-                this.StringLength = int.Parse(element.Attribute("StringLength")?.Value);
+                this.StringLength = int.Parse(element.Attribute("StringLen")?.Value);
             }
             catch(Exception)
             {
