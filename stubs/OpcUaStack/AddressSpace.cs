@@ -1,5 +1,6 @@
 // Stand-in for the OPC UA stack (not served by any registry here): the nodes of a server's
-// address space, as the gateway's SampleApplication builds them.
+// address space, as the gateway's SampleApplication builds them. Only what the project and the
+// stand-in read is kept: the id, the references and a variable's access level.
 using System.Collections.Generic;
 
 namespace OpcUaGateway.Core
@@ -7,58 +8,39 @@ namespace OpcUaGateway.Core
     public abstract class NodeBase
     {
         public NodeId Id { get; }
-        public QualifiedName BrowseName { get; }
-        public LocalizedText DisplayName { get; }
-        public LocalizedText Description { get; }
         public List<ReferenceNode> References { get; } = new List<ReferenceNode>();
 
-        protected NodeBase(NodeId id, QualifiedName browseName, LocalizedText displayName, LocalizedText description)
+        protected NodeBase(NodeId id)
         {
             Id = id;
-            BrowseName = browseName;
-            DisplayName = displayName;
-            Description = description;
         }
     }
 
     public class NodeObject : NodeBase
     {
-        public byte EventNotifier { get; }
-
         public NodeObject(NodeId id, QualifiedName browseName, LocalizedText displayName, LocalizedText description, uint writeMask, uint userWriteMask, byte eventNotifier)
-            : base(id, browseName, displayName, description)
+            : base(id)
         {
-            EventNotifier = eventNotifier;
         }
     }
 
     public class NodeVariable : NodeBase
     {
         public AccessLevel AccessLevel { get; }
-        public NodeId DataType { get; }
-        public ValueRank ValueRank { get; }
 
         public NodeVariable(NodeId id, QualifiedName browseName, LocalizedText displayName, LocalizedText description, uint writeMask, uint userWriteMask,
             AccessLevel accessLevel, AccessLevel userAccessLevel, double minimumSamplingInterval, bool historizing, NodeId dataType, ValueRank valueRank)
-            : base(id, browseName, displayName, description)
+            : base(id)
         {
             AccessLevel = accessLevel;
-            DataType = dataType;
-            ValueRank = valueRank;
         }
     }
 
+    /// <summary> A reference from a node to another; the server only keeps it. </summary>
     public class ReferenceNode
     {
-        public NodeId ReferenceType { get; }
-        public NodeId Target { get; }
-        public bool IsInverse { get; }
-
         public ReferenceNode(NodeId referenceType, NodeId target, bool isInverse)
         {
-            ReferenceType = referenceType;
-            Target = target;
-            IsInverse = isInverse;
         }
     }
 }

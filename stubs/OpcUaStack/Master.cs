@@ -243,7 +243,7 @@ namespace OpcUaGateway.Server
                 case Service.CreateSession:
                     ApplicationDescription client = reader.ReadApplicationDescription();
                     string sessionName = reader.ReadNullableString();
-                    app.SessionCreate(new SessionCreationInfo(sessionName));
+                    app.SessionCreate(new SessionCreationInfo());
                     channel.SessionCreated = app.SessionValidateClientApplication(channel, client, null, sessionName);
                     writer.Write((uint)(channel.SessionCreated ? StatusCode.Good : StatusCode.BadApplicationSignatureInvalid));
                     break;

@@ -348,7 +348,6 @@ namespace OpcUaGateway.Core
     public class EndpointDescription
     {
         public string EndpointUrl { get; }
-        public ApplicationDescription Server { get; }
         public MessageSecurityMode SecurityMode { get; }
         public string SecurityPolicyUri { get; }
         public UserTokenPolicy[] UserIdentityTokens { get; }
@@ -356,7 +355,6 @@ namespace OpcUaGateway.Core
         public EndpointDescription(string endpointUrl, ApplicationDescription server, byte[] serverCertificate, MessageSecurityMode securityMode, string securityPolicyUri, UserTokenPolicy[] userIdentityTokens, string transportProfileUri, byte securityLevel)
         {
             EndpointUrl = endpointUrl;
-            Server = server;
             SecurityMode = securityMode;
             SecurityPolicyUri = securityPolicyUri;
             UserIdentityTokens = userIdentityTokens;
@@ -389,39 +387,29 @@ namespace OpcUaGateway.Core
         }
     }
 
-    /// <summary> What a server knows of a session being created; passed to Application.SessionCreate. </summary>
+    /// <summary> Passed to Application.SessionCreate when a session is created. </summary>
     public class SessionCreationInfo
     {
-        public string SessionName { get; }
-
-        public SessionCreationInfo(string sessionName)
-        {
-            SessionName = sessionName;
-        }
     }
 
     public class MonitoringParameters
     {
         public uint ClientHandle { get; }
-        public double SamplingInterval { get; }
 
         public MonitoringParameters(uint clientHandle, double samplingInterval, object filter, uint queueSize, bool discardOldest)
         {
             ClientHandle = clientHandle;
-            SamplingInterval = samplingInterval;
         }
     }
 
     public class MonitoredItemCreateRequest
     {
         public ReadValueId ItemToMonitor { get; }
-        public MonitoringMode MonitoringMode { get; }
         public MonitoringParameters RequestedParameters { get; }
 
         public MonitoredItemCreateRequest(ReadValueId itemToMonitor, MonitoringMode monitoringMode, MonitoringParameters requestedParameters)
         {
             ItemToMonitor = itemToMonitor;
-            MonitoringMode = monitoringMode;
             RequestedParameters = requestedParameters;
         }
     }
@@ -450,7 +438,6 @@ namespace OpcUaGateway.Core
 
     public class SimpleAttributeOperand
     {
-        public NodeId TypeId { get; }
         public QualifiedName[] BrowsePath { get; }
         public NodeAttribute AttributeId { get; }
 
@@ -460,7 +447,6 @@ namespace OpcUaGateway.Core
 
         public SimpleAttributeOperand(NodeId typeId, QualifiedName[] browsePath, NodeAttribute attributeId, string indexRange)
         {
-            TypeId = typeId;
             BrowsePath = browsePath;
             AttributeId = attributeId;
         }
