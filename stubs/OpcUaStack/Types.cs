@@ -2,7 +2,6 @@
 // identifiers, enumerations and constants that the gateway's server, client and src/Core call.
 // Numbers follow the OPC UA specification; only the members the project uses are here.
 using System;
-using System.Collections.Generic;
 using System.Linq;
 
 namespace OpcUaGateway.Core
