@@ -40,7 +40,7 @@ namespace OpcUaGateway
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             MainViewModel mainViewModel = CommonServiceLocator.ServiceLocator.Current.GetInstance<MainViewModel>();
-            // RevTimer on the shared MainViewModel starts only once this window has loaded, not at
+            // The timer of the shared MainViewModel starts only once this window has loaded, not at
             // construction.
             mainViewModel.timer.Start();
         }

@@ -47,7 +47,7 @@ namespace OpcUaGateway.Common
 			isExit = false;
 		}
 		/// <summary>
-		/// 供采集节点使用：日志按级别写入同一目录，logType 只标明来源
+		/// 供采集节点使用：与无参构造相同，日志按级别写入同一目录，logType 不使用
 		/// </summary>
 		internal Logger(LogType logType):this()
 		{

@@ -396,7 +396,7 @@ namespace OpcUaGateway.SCADA
         }
 
         /// <summary>
-        /// The node's DataType enum name must match a System type name, e.g. Int32 gives
+        /// The node's DataType enum name names a System type (Float names System.Single), e.g. Int32 gives
         /// System.Int32. Matching is exact, so writing an int to a node whose type is not Int32
         /// throws. An array node of Int32 needs an int[] value.
         /// </summary>

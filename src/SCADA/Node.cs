@@ -81,8 +81,8 @@ public class Node
             // after that, only values that differ do.
             if (_value == null)
             {
-                if (!FirstNotTriggerEvent && value != null) OnPropertyChanged(Name);
                 _value = value;
+                if (!FirstNotTriggerEvent && value != null) OnPropertyChanged(Name);
                 return;
             }
 

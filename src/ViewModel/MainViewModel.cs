@@ -232,6 +232,8 @@ namespace OpcUaGateway.ViewModel
                 };
                 app.AddEquipment(otrEquipment);
 
+                // 先停下设备的采集循环，直到下面的 Collect 挂上变化事件，节点的第一个值才不会在此之前被读走
+                app.GetEquipmentList().ForEach(item => item.oldCts.Cancel());
                 //加载otr的数据
                 LoadOptData();
 
@@ -393,6 +395,7 @@ namespace OpcUaGateway.ViewModel
                         opctuaNode.StringIdentifier = preNodeName + BConstants.PathNode + node.Name;
                         opctuaNode.NodeIdentifierType = NodeIdentifierType.String;
                         opctuaNode.IsWritable = true;
+                        opctuaNode.FirstNotTriggerEvent = true;
                         opctuaNode.DataType = (DataType)Enum.Parse(typeof(DataType), node.DataType);
                         opctuaNode.StringLength = node.StringLength;
                         int arryLength;

@@ -382,28 +382,32 @@ namespace OpcUaGateway.Server
             {
                 foreach (Subscription subscription in channel.Subscriptions.Values.Where(s => s.Enabled))
                 {
-                    var handles = new List<uint>();
+                    var items = new List<MonitoredItem>();
                     var values = new List<DataValue>();
                     foreach (MonitoredItem item in subscription.Items)
                     {
                         DataValue value = app.Read(item.NodeId);
                         if (!item.Sent || !StructuralComparisons.StructuralEqualityComparer.Equals(item.LastValue, value.Value))
                         {
-                            item.Sent = true;
-                            item.LastValue = value.Value;
-                            handles.Add(item.ClientHandle);
+                            items.Add(item);
                             values.Add(value);
                         }
                     }
-                    if (handles.Count > 0)
+                    if (items.Count > 0)
                     {
                         Send(channel, Wire.Build(writer =>
                         {
                             writer.Write((byte)FrameKind.Notification);
                             writer.Write(subscription.Id);
-                            writer.WriteUInts(handles.ToArray());
+                            writer.WriteUInts(items.Select(item => item.ClientHandle).ToArray());
                             values.ForEach(writer.WriteDataValue);
                         }));
+                        // Marked sent only once the frame has gone.
+                        for (int i = 0; i < items.Count; i++)
+                        {
+                            items[i].Sent = true;
+                            items[i].LastValue = values[i].Value;
+                        }
                     }
                 }
             }

@@ -11,6 +11,7 @@ namespace OpcUaGateway.Core
         Good = 0,
         BadInternalError = 0x80020000,
         BadCommunicationError = 0x80050000,
+        BadEncodingError = 0x80060000,
         BadTimeout = 0x800A0000,
         BadServiceUnsupported = 0x800B0000,
         BadIdentityTokenInvalid = 0x80200000,

@@ -32,7 +32,7 @@ namespace OpcUaGateway.Core
 
     internal static class Wire
     {
-        /// <summary> The types a value may have; an array of one of them is the tag | 0x80. </summary>
+        /// <summary> The types a value may have; an array of one of them, of any rank, is the tag | 0x80. </summary>
         private static readonly Type[] ValueTypes =
         {
             null, typeof(bool), typeof(sbyte), typeof(byte), typeof(short), typeof(ushort), typeof(int), typeof(uint),
@@ -198,9 +198,20 @@ namespace OpcUaGateway.Core
                 (ApplicationType)reader.ReadInt32(), null, null, reader.ReadStrings());
         }
 
+        /// <summary> A value that can't be encoded goes as null with BadEncodingError, so the rest of the frame stands. </summary>
         public static void WriteDataValue(this BinaryWriter writer, DataValue value)
         {
-            writer.WriteValue(value.Value);
+            byte[] encoded;
+            try
+            {
+                encoded = Build(w => w.WriteValue(value.Value));
+            }
+            catch (NotSupportedException)
+            {
+                encoded = new byte[1];
+                value = new DataValue(null, StatusCode.BadEncodingError, value.SourceTimestamp);
+            }
+            writer.Write(encoded);
             writer.Write(value.StatusCode.HasValue);
             writer.Write((uint)value.StatusCode.GetValueOrDefault());
             writer.Write(value.SourceTimestamp.HasValue);
@@ -225,7 +236,7 @@ namespace OpcUaGateway.Core
                 return;
             }
             Type type = value.GetType();
-            bool isArray = type.IsArray && type.GetArrayRank() == 1;
+            bool isArray = type.IsArray;
             int tag = Array.IndexOf(ValueTypes, isArray ? type.GetElementType() : type);
             if (tag <= 0)
             {
@@ -238,7 +249,11 @@ namespace OpcUaGateway.Core
                 return;
             }
             Array array = (Array)value;
-            writer.Write(array.Length);
+            writer.Write((byte)array.Rank);
+            for (int dimension = 0; dimension < array.Rank; dimension++)
+            {
+                writer.Write(array.GetLength(dimension));
+            }
             foreach (object item in array)
             {
                 WriteScalar(writer, tag, item);
@@ -256,10 +271,21 @@ namespace OpcUaGateway.Core
             {
                 return ReadScalar(reader, tag);
             }
-            Array array = Array.CreateInstance(ValueTypes[tag & 0x7F], reader.ReadInt32());
+            int[] lengths = new int[reader.ReadByte()];
+            for (int dimension = 0; dimension < lengths.Length; dimension++)
+            {
+                lengths[dimension] = reader.ReadInt32();
+            }
+            Array array = Array.CreateInstance(ValueTypes[tag & 0x7F], lengths);
+            int[] index = new int[lengths.Length];
             for (int i = 0; i < array.Length; i++)
             {
-                array.SetValue(ReadScalar(reader, tag & 0x7F), i);
+                // Elements go in row-major order, as foreach gives them.
+                for (int dimension = lengths.Length - 1, rest = i; dimension >= 0; rest /= lengths[dimension], dimension--)
+                {
+                    index[dimension] = rest % lengths[dimension];
+                }
+                array.SetValue(ReadScalar(reader, tag & 0x7F), index);
             }
             return array;
         }

@@ -4,6 +4,7 @@ using System.Data.SQLite;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Threading;
 using GalaSoft.MvvmLight.Ioc;
 using OpcUaGateway.Common;
 using OpcUaGateway.Dao;
@@ -24,6 +25,9 @@ namespace OpcUaGateway.Tests
         public readonly ModbusSlave Big = new ModbusSlave();
         public readonly ModbusSlave Disabled = new ModbusSlave();
         public readonly ModbusSlave Stopping = new ModbusSlave();
+        public readonly ModbusSlave Preset = new ModbusSlave();
+        /// <summary> Preset's registers before the server starts: Int16 123, Int32 70000, Float 2.5, UInt16[] 7, 8, 9 (and coil 0 on). </summary>
+        public readonly ushort[] Held = { 123, 0, 70000 & 0xFFFF, 70000 >> 16, 0x0000, 0x4020, 0, 0, 0, 0, 7, 8, 9 };
         public readonly Dictionary<ModbusSlave, ModbusInfo> Devices = new Dictionary<ModbusSlave, ModbusInfo>();
 
         public GatewayFixture()
@@ -39,9 +43,12 @@ namespace OpcUaGateway.Tests
             Save(Big, ModbusEndianType.BigEndian, true);
             Save(Disabled, ModbusEndianType.LittleEndian, false);
             Save(Stopping, ModbusEndianType.LittleEndian, true);
+            Save(Preset, ModbusEndianType.LittleEndian, true);
+            string mapped = Variable("Level", "Int16", 0) + Variable("Count", "Int32", 2) + Variable("Temp", "Float", 4) +
+                Variable("Run", "Boolean", 0, "Coil") + Variable("Table", "UInt16", 10, array: 3);
             Program.WriteNodes("<TopElement Name=\"Plant\">" +
-                Folder("Little", Little, Variable("Level", "Int16", 0) + Variable("Count", "Int32", 2) + Variable("Temp", "Float", 4) +
-                    Variable("Run", "Boolean", 0, "Coil") + Variable("Table", "UInt16", 10, array: 3)) +
+                Folder("Little", Little, mapped) +
+                Folder("Preset", Preset, mapped) +
                 Folder("Big", Big, Variable("Count", "Int32", 2)) +
                 Folder("Disabled", Disabled, Variable("Level", "Int16", 0)) +
                 Folder("Stopping", Stopping, Variable("Level", "Int16", 0)) +
@@ -53,6 +60,8 @@ namespace OpcUaGateway.Tests
             SimpleIoc.Default.Unregister<MainViewModel>();
             SimpleIoc.Default.Register(() => main);
 
+            Held.CopyTo(Preset.Registers, 0);
+            Preset.Coils[0] = true;
             locator.ServerViewModel.StartServer();
         }
 
@@ -102,28 +111,21 @@ namespace OpcUaGateway.Tests
         }
 
         [Fact]
-        public void DeviceValuesAppearInTheVariablesWithTheirTypes()
+        public void DeviceValuesHeldBeforeTheStartReachTheVariablesWithTheirTypesAndStay()
         {
-            ModbusSlave device = gateway.Little;
-            lock (device.Registers)
+            ModbusSlave device = gateway.Preset;
+            using (OpcUaClient client = Program.Connect(Program.Port))
             {
-                device.Registers[0] = 123;
-                device.Registers[2] = 70000 & 0xFFFF;
-                device.Registers[3] = 70000 >> 16;
-                device.Registers[4] = 0x0000;
-                device.Registers[5] = 0x4020;
-                device.Registers[10] = 7;
-                device.Registers[11] = 8;
-                device.Registers[12] = 9;
-                device.Coils[0] = true;
-            }
-            using (OpcUaClient client = Program.Connect(7718))
-            {
-                Assert.True(Program.Eventually(() => Shows(client, "Little.Level", (short)123)));
-                Assert.True(Program.Eventually(() => Shows(client, "Little.Count", 70000)));
-                Assert.True(Program.Eventually(() => Shows(client, "Little.Temp", 2.5f)));
-                Assert.True(Program.Eventually(() => Shows(client, "Little.Run", true)));
-                Assert.True(Program.Eventually(() => Shows(client, "Little.Table", new ushort[] { 7, 8, 9 })));
+                Func<bool> shown = () => Shows(client, "Preset.Level", (short)123) && Shows(client, "Preset.Count", 70000) &&
+                    Shows(client, "Preset.Temp", 2.5f) && Shows(client, "Preset.Run", true) && Shows(client, "Preset.Table", new ushort[] { 7, 8, 9 });
+                Assert.True(Program.Eventually(shown));
+                for (int sample = 0; sample < 10; sample++)
+                {
+                    Thread.Sleep(150);
+                    Assert.True(shown());
+                    Assert.Equal(gateway.Held, device.Registers.Take(13));
+                    Assert.True(device.Coils[0]);
+                }
             }
         }
 
@@ -131,23 +133,23 @@ namespace OpcUaGateway.Tests
         public void VariablesWrittenByAClientReachTheDevice()
         {
             ModbusSlave device = gateway.Little;
-            using (OpcUaClient client = Program.Connect(7718))
+            using (OpcUaClient client = Program.Connect(Program.Port))
             {
                 client.Write("ns=2;s=Plant.Little.Level", (short)-5);
                 client.Write("ns=2;s=Plant.Little.Temp", -1.5f);
-                client.Write("ns=2;s=Plant.Little.Run", false);
+                client.Write("ns=2;s=Plant.Little.Run", true);
                 client.Write("ns=2;s=Plant.Little.Table", new ushort[] { 1, 2, 65535 });
             }
             Assert.True(Program.Eventually(() => device.Registers[0] == 0xFFFB));
             Assert.True(Program.Eventually(() => device.Registers[4] == 0 && device.Registers[5] == 0xBFC0));
-            Assert.True(Program.Eventually(() => !device.Coils[0]));
+            Assert.True(Program.Eventually(() => device.Coils[0]));
             Assert.True(Program.Eventually(() => device.Registers.Skip(10).Take(3).SequenceEqual(new ushort[] { 1, 2, 65535 })));
         }
 
         [Fact]
         public void The32BitWordOrderFollowsTheDevicesEndianType()
         {
-            using (OpcUaClient client = Program.Connect(7718))
+            using (OpcUaClient client = Program.Connect(Program.Port))
             {
                 client.Write("ns=2;s=Plant.Little.Count", 0x12345678);
                 client.Write("ns=2;s=Plant.Big.Count", 0x12345678);

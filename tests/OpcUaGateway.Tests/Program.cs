@@ -13,7 +13,7 @@ namespace OpcUaGateway.Tests
 {
     /// <summary>
     /// The program's start as App does it (tables, then the services of the ViewModelLocator), once
-    /// per test run, in the program's own folder with a fresh database.
+    /// per test run, in the program's own folder with a fresh database and a free port saved.
     /// </summary>
     internal static class Program
     {
@@ -23,10 +23,20 @@ namespace OpcUaGateway.Tests
             File.Delete(Common.Constants.DatabaseName);
             SugarDao.CreateTable();
             SugarDao.CreateModbusTable();
-            return new ViewModelLocator();
+            var started = new ViewModelLocator();
+            SavePort();
+            return started;
         });
 
         public static ViewModelLocator Locator => locator.Value;
+
+        /// <summary> The server's port for this run: a free one, saved as on the settings page before the server first starts. </summary>
+        public static readonly int Port = FreePort();
+
+        public static void SavePort()
+        {
+            new ConfigViewModel().OpcUaServerPort = Port;
+        }
 
         public static void WriteNodes(string body)
         {

@@ -24,6 +24,7 @@ namespace OpcUaGateway.Tests
             "<Element Name=\"Label\" DataType=\"String\" Writable=\"1\" Array=\"-1\" DefaultValue=\"hello\" />" +
             "<Element Name=\"Samples\" DataType=\"Float\" Writable=\"1\" Array=\"3\" DefaultValue=\"\" />" +
             "<Element Name=\"Locked\" DataType=\"Boolean\" Writable=\"0\" Array=\"-1\" DefaultValue=\"true\" />" +
+            "<Element Name=\"Grid\" DataType=\"Int32\" Writable=\"1\" Array=\"2,3\" DefaultValue=\"\" />" +
             "</Folder></TopElement>";
 
         private static ServerViewModel Start()
@@ -59,8 +60,8 @@ namespace OpcUaGateway.Tests
         {
             ServerViewModel server = Start();
             Assert.Equal(Strings.ServerViewModel_2, server.OpcUaStatus);
-            Assert.EndsWith(":7718", server.OpcEndpoint);
-            using (OpcUaClient client = Program.Connect(7718))
+            Assert.EndsWith(":" + Program.Port, server.OpcEndpoint);
+            using (OpcUaClient client = Program.Connect(Program.Port))
             {
                 Assert.Equal((short)5, client.Read("ns=2;s=Plant.Line.Speed"));
                 Assert.Equal("hello", client.Read("ns=2;s=Plant.Line.Label"));
@@ -76,7 +77,7 @@ namespace OpcUaGateway.Tests
             int port = Program.FreePort();
             config.OpcUaServerPort = port;
             var next = new ServerViewModel(new Logger());
-            config.OpcUaServerPort = 7718;
+            config.OpcUaServerPort = Program.Port;
             Program.WriteNodes(Nodes);
             next.StartServer();
             try
@@ -100,13 +101,13 @@ namespace OpcUaGateway.Tests
             server.RestartOpcUaServerCommand.Execute(null);
             server.RestartOpcUaServerCommand.Execute(null);
             Assert.Equal(Strings.ServerViewModel_2, server.OpcUaStatus);
-            using (OpcUaClient client = Program.Connect(7718))
+            using (OpcUaClient client = Program.Connect(Program.Port))
             {
                 Assert.True(client.IsConnected);
             }
             server.ShutdownServer();
             Assert.Equal(Strings.ServerViewModel_6, server.OpcUaStatus);
-            Assert.True(PortIsFree(7718));
+            Assert.True(PortIsFree(Program.Port));
         }
 
         [Fact]
@@ -118,16 +119,16 @@ namespace OpcUaGateway.Tests
             users.Add(new User { Name = "viewer", Password = "secret", IsOnlyRead = true, Created = DateTime.Now });
             Program.Locator.ConfigViewModel.AnonymousToken = false;
 
-            using (Program.Connect(7718))
-            using (Program.Connect(7718, "operator", "secret"))
+            using (Program.Connect(Program.Port))
+            using (Program.Connect(Program.Port, "operator", "secret"))
             {
             }
-            Assert.Throws<Exception>(() => Program.Connect(7718, "operator", "wrong"));
-            Assert.Throws<Exception>(() => Program.Connect(7718, "viewer", "secret"));
-            Assert.Throws<Exception>(() => Program.Connect(7718, null));
+            Assert.Throws<Exception>(() => Program.Connect(Program.Port, "operator", "wrong"));
+            Assert.Throws<Exception>(() => Program.Connect(Program.Port, "viewer", "secret"));
+            Assert.Throws<Exception>(() => Program.Connect(Program.Port, null));
 
             Program.Locator.ConfigViewModel.AnonymousToken = true;
-            using (OpcUaClient anonymous = Program.Connect(7718, null))
+            using (OpcUaClient anonymous = Program.Connect(Program.Port, null))
             {
                 Assert.True(anonymous.IsConnected);
             }
@@ -138,7 +139,7 @@ namespace OpcUaGateway.Tests
         public void ALoggedInClientStandsInTheSessionsUntilItDisconnects()
         {
             SampleApplication application = ApplicationOf(Start());
-            using (Program.Connect(7718))
+            using (Program.Connect(Program.Port))
             {
                 OpcUaSession session = Assert.Single(application.OpcUaSessions);
                 Assert.StartsWith("127.0.0.1:", session.Endpoint);
@@ -152,8 +153,8 @@ namespace OpcUaGateway.Tests
         public void AWrittenValueIsReadBackByEveryClient()
         {
             Start();
-            using (OpcUaClient writer = Program.Connect(7718))
-            using (OpcUaClient reader = Program.Connect(7718))
+            using (OpcUaClient writer = Program.Connect(Program.Port))
+            using (OpcUaClient reader = Program.Connect(Program.Port))
             {
                 Assert.Equal(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Speed", (short)42));
                 Assert.Equal(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Samples", new float[] { 1.5f, 2, 3 }));
@@ -165,6 +166,28 @@ namespace OpcUaGateway.Tests
                 // Writable="0" in the node file makes the variable read-only.
                 Assert.NotEqual(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Locked", false));
                 Assert.Equal(true, reader.Read("ns=2;s=Plant.Line.Locked"));
+            }
+        }
+
+        [Fact]
+        public void ATwoDimensionalArrayKeepsItsShapeAndLeavesTheOtherValuesAlone()
+        {
+            Start();
+            using (OpcUaClient client = Program.Connect(Program.Port))
+            {
+                object speed = null;
+                client.AddSubscription("ns=2;s=Plant.Line.Grid", value => { });
+                client.AddSubscription("ns=2;s=Plant.Line.Speed", value => speed = value);
+
+                var grid = new int[,] { { 1, 2, 3 }, { 4, 5, 6 } };
+                Assert.Equal(StatusCode.Good, client.Write("ns=2;s=Plant.Line.Grid", grid));
+                int[,] read = Assert.IsType<int[,]>(client.Read("ns=2;s=Plant.Line.Grid"));
+                Assert.Equal(6, read[1, 2]);
+                Assert.Equal(grid, read);
+                Assert.Equal((short)5, client.Read("ns=2;s=Plant.Line.Speed"));
+
+                Assert.Equal(StatusCode.Good, client.Write("ns=2;s=Plant.Line.Speed", (short)9));
+                Assert.True(Program.Eventually(() => Equals(speed, (short)9)));
             }
         }
 
@@ -191,7 +214,7 @@ namespace OpcUaGateway.Tests
             // The failure is shown in the window's snackbar, which needs WPF: here that last step throws.
             Assert.Throws<FileNotFoundException>(() => server.StartServer());
             Assert.Equal(Strings.ServerViewModel_3, server.OpcUaStatus);
-            Assert.True(PortIsFree(7718));
+            Assert.True(PortIsFree(Program.Port));
         }
     }
 }

@@ -64,6 +64,7 @@ namespace OpcUaGateway.Tests
             finally
             {
                 ClearSettings();
+                Program.SavePort();
             }
         }
 
@@ -86,6 +87,7 @@ namespace OpcUaGateway.Tests
             finally
             {
                 CultureInfo.CurrentCulture = culture;
+                Program.SavePort();
             }
         }
 
