@@ -76,8 +76,7 @@ namespace OpcUaGateway
         /// <returns>状态代码</returns>
         public StatusCode Connect()
         {
-            ConnectServer();
-            return StatusCode.Good;
+            return ConnectServer() ? StatusCode.Good : StatusCode.BadNotConnected;
         }
 
         /// <summary>
@@ -138,7 +137,7 @@ namespace OpcUaGateway
                     //激活会话
                     result =
                         ActivateSession(new UserIdentityAnonymousToken(
-                            "MyClient_ProfileUri"), new string[] { "none" });
+                            policyId), new string[] { "none" });
                 }
                 else
                 {
@@ -188,7 +187,7 @@ namespace OpcUaGateway
                 CreateSubscription(0, 1000, true, 0, out subscriptionId);
 
                 uint[] subscriptionIds;
-                SetPublishingMode(true, new uint[] { subscriptionId, 10 }, out subscriptionIds);
+                SetPublishingMode(true, new uint[] { subscriptionId }, out subscriptionIds);
 
                 uint revisedTimeout;
                 ModifySubscription(subscriptionId, 0, 100, true, 0, out revisedTimeout);
@@ -222,7 +221,7 @@ namespace OpcUaGateway
                 CreateSubscription(0, 1000, true, 0, out subscriptionId);
 
                 uint[] subscriptionIds;
-                SetPublishingMode(true, new uint[] { subscriptionId, 10 }, out subscriptionIds);
+                SetPublishingMode(true, new uint[] { subscriptionId }, out subscriptionIds);
 
                 uint revisedTimeout;
                 ModifySubscription(subscriptionId, 0, 100, true, 0, out revisedTimeout);
@@ -395,7 +394,7 @@ namespace OpcUaGateway
             uint[] results;
             StatusCode result = Write(WriteValues, out results);
             if (result == (uint)StatusCode.Good)
-                return true;
+                return results.All(x => x == (uint)StatusCode.Good);
             else
                 throw new Exception("写入错误：" + result.ToString());
         }

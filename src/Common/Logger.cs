@@ -64,6 +64,7 @@ namespace OpcUaGateway.Common
 				Logger.logDir = logDir;		
 				Logger.logQueue = new Queue<Msg>();
 				Thread t = new Thread(new ThreadStart(NewWirte));
+				t.IsBackground = true;//后台线程，不阻止进程退出
 				t.Start();
 			}
 		}
@@ -91,6 +92,7 @@ namespace OpcUaGateway.Common
 				else
 				{
 					CloseFileStream();
+					Thread.Sleep(1);
 				}
 			}
 		}
@@ -101,7 +103,7 @@ namespace OpcUaGateway.Common
 			string filename="" ;
 			dayFlag = new System.DateTime(now.Year, now.Month, now.Day);
 			dayFlag = dayFlag.AddDays(1);
-			filename = "/{0}-{0}.log";
+			filename = "/yyyy-MM-dd'.log'";
 			return now.ToString(filename);
 		}
 

@@ -129,7 +129,8 @@ namespace OpcUaGateway.Helpers
                 logQueue = new Queue<LogEntry>();
 
                 Thread outputLogThread = new Thread(writeLogs);
-                // A foreground thread, so it keeps the process alive until isDispose is set.
+                // A background thread, so it does not keep the process alive.
+                outputLogThread.IsBackground = true;
                 outputLogThread.Start();
             }
         }
@@ -158,11 +159,12 @@ namespace OpcUaGateway.Helpers
                 }
                 else
                 {
-                    // After Dispose the stream is closed once the queue drains, but the loop keeps
-                    // spinning because only isDispose stops it.
+                    // After Dispose the stream is closed once the queue drains; the loop still waits
+                    // for entries written later, and only isDispose stops it.
                     if (!isKeepWrite)
                     {
                         CloseStream();
+                        Thread.Sleep(1);
                     }
                     else
                     {
@@ -372,8 +374,7 @@ namespace OpcUaGateway.Helpers
         /// </summary>
         public void Dispose()
         {
-            // Only stops further writing once the queue is empty; the writer thread itself keeps
-            // looping.
+            // Closes the file once the queue is empty; the writer thread keeps writing later entries.
             isKeepWrite = false;
         }
 

@@ -24,7 +24,7 @@ public partial class AboutPage : Page
     {
         // Opens the link in the system default handler, and Handled stops the page from navigating
         // itself.
-        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri));
+        Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
         e.Handled = true;
     }
 }

@@ -21,11 +21,12 @@ public partial class NodeManagePage : Page
     {
         //只要产生Page就做 页面加载完成 设置选中父节点
         var vm = ServiceLocator.Current.GetInstance<NodeManageViewModel>();
-        // Needs at least one root node that already has a generated container; with an empty tree
-        // this throws.
+        // With an empty tree, or no container generated yet, nothing is selected.
         var firstNode = tree.ItemContainerGenerator.ContainerFromIndex(0) as TreeViewItem;
-        firstNode.IsSelected = true;
-        vm.CurrentNode = vm.Nodes[0];
+        if (firstNode != null)
+            firstNode.IsSelected = true;
+        if (vm.Nodes != null && vm.Nodes.Count > 0)
+            vm.CurrentNode = vm.Nodes[0];
     }
 
     private void tree_MouseDown(object sender, MouseButtonEventArgs e)

@@ -227,7 +227,7 @@ namespace OpcUaGateway.SCADA
             }
 
             XmlSerializer xmlSerializer = new XmlSerializer(typeof(List<Equipment>));
-            using (FileStream fileStream = new FileStream(xmlPath, FileMode.Open))
+            using (FileStream fileStream = new FileStream(xmlPath, FileMode.Open, FileAccess.Read))
             {
                 _equips = (List<Equipment>)xmlSerializer.Deserialize(fileStream);
             }
@@ -550,9 +550,9 @@ namespace OpcUaGateway.SCADA
             {
                 foreach (var item in _equips)
                 {
-                    item.oldCts.Cancel();
+                    item.oldCts?.Cancel();
                     item.oldCts = null;
-                    item.CommunicationClient.Dispose();
+                    item.CommunicationClient?.Dispose();
                 }
 
                 _equips = null;

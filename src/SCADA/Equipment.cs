@@ -219,6 +219,7 @@ namespace OpcUaGateway.SCADA
                                         // client.
                                         if (this.EquipType == EquipType.ModbusTcp)
                                         {
+                                            CommunicationClient?.Dispose();
                                             CommunicationClient = new ModbusCommunicationClient(IP, Port, SlaveId, HighLowBit, false);
                                         }
 

@@ -330,7 +330,7 @@ namespace OpcUaGateway.SCADA
                             IList<int> datas = new List<int>();
                             for (int i = 0; i < count; i++)
                             {
-                                if (i == count - 1)
+                                if (startRegCount % 120 > 0 && i == count - 1)
                                 {
                                     foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, startRegCount % 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, startRegCount % 120))
                                     {

@@ -128,6 +128,7 @@ public class Node
             Name = Name,
             Value = Value,
             DataType = DataType,
+            CollectDataType = CollectDataType,
             ModbusRegisterType = ModbusRegisterType,
             IsCollectSuccess = IsCollectSuccess,
             IsArrary = IsArrary,
@@ -146,19 +147,18 @@ public class Node
     protected void OnPropertyChanged(string propertyName = null)
     {
         // Handlers and listeners run on the thread pool, so two quick changes may reach them out
-        // of order.
+        // of order; each gets the copy taken at its own change.
+        Node clone = DataJobEntity != null || _propertyChanged != null ? Clone() : null;
+        if (clone == null) return;
         Task.Run(() =>
         {
-            Node clone = null;
             if (DataJobEntity != null)
             {
-                clone = Clone();
                 DataJobEntity?.Handle(clone);
             }
 
             if (_propertyChanged != null)
             {
-                if (clone == null) clone = Clone();
                 _propertyChanged(clone, new PropertyChangedEventArgs(propertyName));
             }
         });

@@ -78,12 +78,12 @@ namespace OpcUaGateway.Server
                         //Apagar sessao que nao teve contato a mais de 2 minutos
                         if (OpcUaSessions != null && OpcUaSessions.Count > 0)
                         {
-                            for (int i = 0; i < OpcUaSessions.Count; i++)
+                            lock (CntrlLck)
                             {
-                                //2 minutos
-                                if (OpcUaSessions[i].LastContactTime < DateTime.Now.AddMinutes(-2))
+                                for (int i = OpcUaSessions.Count - 1; i >= 0; i--)
                                 {
-                                    lock (CntrlLck)
+                                    //2 minutos
+                                    if (OpcUaSessions[i].LastContactTime < DateTime.Now.AddMinutes(-2))
                                     {
                                         m_logger?.LogInformation(Consts.WatchPointExcluidoSessao + OpcUaSessions[i].Endpoint);
                                         OpcUaSessions.RemoveAt(i);
@@ -332,8 +332,15 @@ namespace OpcUaGateway.Server
             AddAddressSpaceValue(newVariable.Id, obj);
 
             //Liga a tag a origem
-            parentNO.References.Add(new ReferenceNode(new NodeId(UAConst.Organizes), newVariable.Id, false));
-            newVariable.References.Add(new ReferenceNode(new NodeId(UAConst.Organizes), parentNO.Id, true));
+            if (parentNO != null)
+            {
+                parentNO.References.Add(new ReferenceNode(new NodeId(UAConst.Organizes), newVariable.Id, false));
+                newVariable.References.Add(new ReferenceNode(new NodeId(UAConst.Organizes), parentNO.Id, true));
+            }
+            else
+            {
+                AddressSpaceTable[new NodeId(UAConst.ObjectsFolder)].References.Add(new ReferenceNode(new NodeId(UAConst.Organizes), newVariable.Id, false));
+            }
 
             AddressSpaceTable.TryAdd(newVariable.Id, newVariable);
         }
@@ -685,6 +692,7 @@ namespace OpcUaGateway.Server
 
                     results.Add(NetDispatcher.MatchFilterClauses(events.SelectClauses, eventFields));
                     timestamp = timestamp.AddMinutes(1);
+                    nextEventId++;
                 }
                 return StatusCodes.Good;
             }

@@ -213,9 +213,9 @@ namespace OpcUaGateway.ViewModel
                 ConfigManager configManager = new ConfigManager();
                 int defaultPort = 7718;
                 string port = configManager.GetConfigValue(BConstants.OpcUaPort);
-                if (!string.IsNullOrEmpty(port))
+                if (!string.IsNullOrEmpty(port) && int.TryParse(port, out int savedPort))
                 {
-                    int.TryParse(port, out defaultPort);
+                    defaultPort = savedPort;
                 }
 
                 otrEquipment = new Equipment
@@ -376,8 +376,7 @@ namespace OpcUaGateway.ViewModel
                     nodeClass.LoadByXmlElement(element);
                     if (preNodeName == null)
                     {
-                        preNodeName = BConstants.RootNode + nodeClass.Name;
-                        Recursion(preNodeName, element);
+                        Recursion(BConstants.RootNode + nodeClass.Name, element);
                         continue;
                     }
                     else

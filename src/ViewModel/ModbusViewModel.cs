@@ -102,6 +102,8 @@ namespace OpcUaGateway.ViewModel
                     if (resultId > 0)
                     {
                         m_modbusInfo.Id = resultId;
+                        // 已新增，再次保存时改为修改
+                        IsAdd = false;
                         // The screens share one connection list through the service locator, so
                         // the new entry shows up without a reload.
                         ModbusConfigurationViewModel modbusConfigurationViewModel =

@@ -316,14 +316,14 @@ namespace OpcUaGateway.ViewModel
         }
 
         /// <summary>
-        /// The overload for Folder bodies accepts only Folder and Element children. A nested
-        /// TopElement is ignored.
+        /// The overload for Folder bodies accepts Folder and Element children. A nested TopElement,
+        /// which the server and the gateway take as a folder, is loaded as a Folder.
         /// </summary>
         private void LoadNodeXml(XElement xml, ref ObjectClass objectClass)
         {
             foreach (var item in xml.Elements())
             {
-                if (item.Name == "Folder")
+                if (item.Name == "Folder" || item.Name == "TopElement")
                 {
                     ObjectClass objectClass1 = new ObjectClass();
                     objectClass1.LoadByXmlElement(item);
@@ -359,15 +359,10 @@ namespace OpcUaGateway.ViewModel
                 m_snackbarService.Show(Resource.Warning, Resource.NodeWarning, ControlAppearance.Danger, TimeSpan.FromSeconds(5));
                 return;
             }
-            if (CurrentNode.ModbusId > 0 && CurrentNode.DataType == "String" && CurrentNode.StringLength <= 0)
+            if (CurrentNode != null && CurrentNode.ModbusId > 0 && CurrentNode.DataType == "String" && CurrentNode.StringLength <= 0)
             {
                 m_snackbarService.Show(Resource.Warning, Resource.NodeWarning1, ControlAppearance.Danger, TimeSpan.FromSeconds(5));
                 return;
-            }
-            //如果是新建，这里再加上
-            if (IsNewNode && !this.m_parentNode.NodeList.Contains(CurrentNode))
-            {
-                this.m_parentNode.NodeList.Add(CurrentNode);
             }
             if (CurrentNode != null)
             {
@@ -385,6 +380,11 @@ namespace OpcUaGateway.ViewModel
                         return;
                     }
                 }
+            }
+            //如果是新建，这里再加上
+            if (IsNewNode && !this.m_parentNode.NodeList.Contains(CurrentNode))
+            {
+                this.m_parentNode.NodeList.Add(CurrentNode);
             }
             // With an empty tree nothing is written and no message is shown.
             if (Nodes != null)
@@ -404,9 +404,8 @@ namespace OpcUaGateway.ViewModel
                     {
                         m_log.LogError($"节点保存失败：{ex.Message}");
                         m_snackbarService.Show(Resource.NodeWarning2, ex.Message, ControlAppearance.Danger, TimeSpan.FromSeconds(5));
+                        return;
                     }
-                    // The success message and edit reset run even after a failed write, because
-                    // the catch does not return.
                     IsNewNode = false;
                     IsEdit = false;
                     m_snackbarService.Show(Resource.Success, Resource.NodeWarning3, ControlAppearance.Success, TimeSpan.FromSeconds(3));
@@ -415,9 +414,8 @@ namespace OpcUaGateway.ViewModel
         }
 
         /// <summary>
-        /// Restores the fields from the snapshot EditNode took. Name and StringLength are not in
-        /// the snapshot, so they stay as edited. A new node already attached to its parent stays
-        /// there.
+        /// Restores the fields from the snapshot EditNode took. A new node already attached to its
+        /// parent stays there.
         /// </summary>
         private void Cancel(object obj)
         {
@@ -427,6 +425,8 @@ namespace OpcUaGateway.ViewModel
                 if (m_nodeClassOld is Element && CurrentNode is Element)
                 {
                     Element node = CurrentNode as Element;
+                    node.Name = m_nodeClassOld.Name;
+                    node.StringLength = m_nodeClassOld.StringLength;
                     node.Description = m_nodeClassOld.Description;
                     node.IsSaveToDB = (m_nodeClassOld as Element).IsSaveToDB;
                     node.DataType = (m_nodeClassOld as Element).DataType;
@@ -440,6 +440,7 @@ namespace OpcUaGateway.ViewModel
                 }
                 else
                 {
+                    CurrentNode.Name = m_nodeClassOld.Name;
                     CurrentNode.Description = m_nodeClassOld.Description;
                 }
             }
@@ -550,6 +551,7 @@ namespace OpcUaGateway.ViewModel
                     element.ModbusId = nowElement.ModbusId;
                     element.ModbusRegisterType = nowElement.ModbusRegisterType;
                     element.ModbusAddress = nowElement.ModbusAddress;
+                    element.StringLength = nowElement.StringLength;
 
                     m_nodeClassOld = element;
                 }
@@ -597,18 +599,16 @@ namespace OpcUaGateway.ViewModel
                     {
                         if (item.GetHashCode() == tag)
                         {
-                            // Removing a root returns before the rewrite, so the file keeps that
-                            // root and CurrentNode stays set.
+                            // Removing a root ends the search; the file is rewritten below.
                             Nodes.Remove(item);
-                            return;
+                            break;
                         }
                         if (!(item is Element))
                         {
                             RemoveChildNode(item, tag);
                         }
                     }
-                    // Reaching this line means the node was searched for below the roots. The file
-                    // is rewritten even if no match was found.
+                    // The file is rewritten even if no match was found.
                     CurrentNode = null;
                     XElement ele = new XElement(XName.Get(Resource.opcXmlNodeRootName));
                     foreach (NodeClass node in Nodes)
@@ -622,8 +622,8 @@ namespace OpcUaGateway.ViewModel
                 {
                     m_log.LogError($"删除节点失败：{ex.Message}");
                     m_snackbarService.Show(Resource.DeleteNode, ex.Message, ControlAppearance.Danger, TimeSpan.FromSeconds(5));
+                    return;
                 }
-                // The success message shows even after an exception was caught above.
                 m_snackbarService.Show(Resource.Success, Resource.NodeWarning4, ControlAppearance.Success, TimeSpan.FromSeconds(3));
             }
         }

@@ -49,8 +49,7 @@ namespace OpcUaGateway.ViewModel
         private int subscriptionCount = 0;
         private string userName;
         /// <summary>
-        /// This port is used when the config has no OpcUaPort value. If a value is present but does
-        /// not parse, int.TryParse leaves the port at 0.
+        /// This port is used when the config has no OpcUaPort value, or one that does not parse.
         /// </summary>
         private int opcUaPort = 7718;
         readonly Logger log = new Logger();
@@ -84,7 +83,7 @@ namespace OpcUaGateway.ViewModel
                     }
                     Thread.Sleep(2000);
                 }
-            });
+            }) { IsBackground = true };
             // LoadConfig must run before the endpoint text is built, because the text includes the
             // configured port.
             LoadConfig();
@@ -192,9 +191,9 @@ namespace OpcUaGateway.ViewModel
         {
             ConfigManager configManager = new ConfigManager();
             var val = configManager.GetConfigValue(Constant.OpcUaPort);
-            if (!string.IsNullOrEmpty(val))
+            if (!string.IsNullOrEmpty(val) && int.TryParse(val, out int port))
             {
-                int.TryParse(val,out opcUaPort);
+                opcUaPort = port;
             }
         }
         #endregion
@@ -215,11 +214,14 @@ namespace OpcUaGateway.ViewModel
 
         private void ShowOpcUaSessions()
         {
-            // No application, or no sessions, means the list is emptied. The Clear call runs off
-            // the UI thread here, unlike Add and Remove below.
+            // No application, or no sessions, means the list is emptied, on the UI thread like Add
+            // and Remove below.
             if (application == null || application.OpcUaSessions == null || application.OpcUaSessions.Count <= 0)
             {
-                SessionList?.Clear();
+                Application.Current.Dispatcher.Invoke(() =>
+                {
+                    SessionList?.Clear();
+                });
                 return;
             }
             if (SessionList == null)

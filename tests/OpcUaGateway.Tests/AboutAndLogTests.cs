@@ -1,8 +1,10 @@
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Microsoft.Extensions.Logging;
 using OpcUaGateway.Common;
 using OpcUaGateway.Helpers;
@@ -43,9 +45,9 @@ namespace OpcUaGateway.Tests
             Assert.Null(helper.DecryptString("0123456789ABCDEF"));
         }
 
-        private static bool Written(string line)
+        private static bool Written(string line, string fileName = "*")
         {
-            return Directory.GetFiles(AppContext.BaseDirectory, "*", SearchOption.AllDirectories)
+            return Directory.GetFiles(AppContext.BaseDirectory, fileName, SearchOption.AllDirectories)
                 .Where(f => File.GetLastWriteTime(f) > DateTime.Now.AddMinutes(-1) && new FileInfo(f).Length < 1000000)
                 .Any(f =>
                 {
@@ -60,6 +62,25 @@ namespace OpcUaGateway.Tests
         public void BothLogWritersWriteTheirLinesToFiles()
         {
             _ = Program.Locator;
+            string common = "common-" + Guid.NewGuid().ToString("N");
+            string equipment = "equipment-" + Guid.NewGuid().ToString("N");
+            new Logger().Write(common, LogLevel.Error);
+            new Log(LogFrequency.Daily).Error(equipment);
+            Assert.True(Program.Eventually(() => Written(common, DateTime.Now.ToString("yyyy-MM-dd") + ".log")));
+            Assert.True(Program.Eventually(() => Written(equipment)));
+        }
+
+        [Fact]
+        public void DisposedLogWritersIdleWithoutSpinningAndStillWrite()
+        {
+            _ = Program.Locator;
+            new Logger().Dispose();
+            new Log(LogFrequency.Daily).Dispose();
+            TimeSpan before = Process.GetCurrentProcess().TotalProcessorTime;
+            Thread.Sleep(1000);
+            TimeSpan used = Process.GetCurrentProcess().TotalProcessorTime - before;
+            Assert.True(used < TimeSpan.FromMilliseconds(500), "CPU time while idle: " + used);
+
             string common = "common-" + Guid.NewGuid().ToString("N");
             string equipment = "equipment-" + Guid.NewGuid().ToString("N");
             new Logger().Write(common, LogLevel.Error);

@@ -29,11 +29,17 @@ namespace OpcUaGateway.Tests
         public void SavingADeviceAddsItEverywhereAndSavingAgainUpdatesIt()
         {
             ModbusInfo device = Device(ModbusType.ModbusTcp, "127.0.0.1", 1502, null);
-            new ModbusViewModel(device).SaveModbusCommand.Execute(null);
+            var page = new ModbusViewModel(device);
+            page.SaveModbusCommand.Execute(null);
 
             Assert.True(device.Id > 0);
             Assert.Contains(device, locator.ModbusConfigurationViewModel.ModbusInfoList);
             Assert.Contains(locator.NodeManageViewModel.ModbusItems, m => m.Id == device.Id);
+
+            // Saving again on the same page updates the device it added.
+            page.SaveModbusCommand.Execute(null);
+            Assert.Single(new ModbusManager().GetModbuses(), m => m.EquipName == device.EquipName);
+            Assert.Single(locator.ModbusConfigurationViewModel.ModbusInfoList, m => m == device);
 
             device.EquipName = "renamed";
             device.IsEnabled = false;
@@ -116,10 +122,45 @@ namespace OpcUaGateway.Tests
             nodes.CurrentNode.ModbusAddress = 4;
             nodes.SaveNodeCommand.Execute(null);
 
-            var level = (Element)Child(Child(Child(Load().Nodes[0], "Area"), "Tank"), "Level");
+            nodes.SelectedNodeCommand.Execute(Child(Child(nodes.Nodes[0], "Area"), "Tank"));
+            nodes.AddNodeClassCommand.Execute(null);
+            nodes.CurrentNode.Name = "Group";
+            nodes.SaveNodeCommand.Execute(null);
+
+            NodeClass tank = Child(Child(Load().Nodes[0], "Area"), "Tank");
+            var level = (Element)Child(tank, "Level");
             Assert.Equal("Float", level.DataType);
             Assert.Equal("1", level.Writable);
             Assert.Equal(4, level.ModbusAddress);
+            Assert.Equal("Group", Child(tank, "Group").Name);
+        }
+
+        [Fact]
+        public void SaveWithNothingSelectedKeepsTheTreeAndAFailedWriteKeepsTheEditOpen()
+        {
+            _ = locator;
+            Program.WriteNodes(Nodes);
+            NodeManageViewModel nodes = Load();
+            nodes.SelectedNodeCommand.Execute(null);
+            nodes.SaveNodeCommand.Execute(null);
+            Assert.Equal("Plant", Assert.Single(Load().Nodes).Name);
+
+            nodes.SelectedNodeCommand.Execute(nodes.Nodes[0]);
+            nodes.AddObjectClassCommand.Execute(null);
+            nodes.CurrentNode.Name = "Tank";
+            File.Delete(BConstants.PathXML);
+            Directory.CreateDirectory(BConstants.PathXML);
+            try
+            {
+                nodes.SaveNodeCommand.Execute(null);
+                Assert.True(nodes.IsEdit);
+                Assert.True(nodes.IsNewNode);
+            }
+            finally
+            {
+                Directory.Delete(BConstants.PathXML);
+                Program.WriteNodes(Nodes);
+            }
         }
 
         [Fact]
@@ -131,6 +172,8 @@ namespace OpcUaGateway.Tests
             var code = (Element)Child(Child(Child(nodes.Nodes[0], "Area"), "Cell"), "Code");
             nodes.SelectedNodeCommand.Execute(code);
             nodes.EditNodeCommand.Execute(null);
+            code.Name = "Renamed";
+            code.StringLength = 3;
             code.Description = "changed";
             code.DataType = "Int32";
             code.ModbusAddress = 99;
@@ -138,6 +181,8 @@ namespace OpcUaGateway.Tests
             nodes.CancelUpdateCommand.Execute(null);
 
             Assert.False(nodes.IsEdit);
+            Assert.Equal("Code", code.Name);
+            Assert.Equal(10, code.StringLength);
             Assert.Equal("", code.Description);
             Assert.Equal("String", code.DataType);
             Assert.Equal(7, code.ModbusAddress);

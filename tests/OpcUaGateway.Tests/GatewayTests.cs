@@ -52,7 +52,7 @@ namespace OpcUaGateway.Tests
                 Folder("Big", Big, Variable("Count", "Int32", 2)) +
                 Folder("Disabled", Disabled, Variable("Level", "Int16", 0)) +
                 Folder("Stopping", Stopping, Variable("Level", "Int16", 0)) +
-                "</TopElement>");
+                "</TopElement><TopElement Name=\"Line2\">" + Folder("Big", Big, Variable("Level", "Int16", 0)) + "</TopElement>");
 
             var main = (MainViewModel)RuntimeHelpers.GetUninitializedObject(typeof(MainViewModel));
             typeof(MainViewModel).GetField("log", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(main, new Logger());
@@ -62,6 +62,7 @@ namespace OpcUaGateway.Tests
 
             Held.CopyTo(Preset.Registers, 0);
             Preset.Coils[0] = true;
+            Big.Registers[0] = 77;
             locator.ServerViewModel.StartServer();
         }
 
@@ -126,6 +127,15 @@ namespace OpcUaGateway.Tests
                     Assert.Equal(gateway.Held, device.Registers.Take(13));
                     Assert.True(device.Coils[0]);
                 }
+            }
+        }
+
+        [Fact]
+        public void AVariableUnderTheSecondTopElementIsMappedToo()
+        {
+            using (OpcUaClient client = Program.Connect(Program.Port))
+            {
+                Assert.True(Program.Eventually(() => Equals(client.Read("ns=2;s=Line2.Big.Level"), (short)77)));
             }
         }
 

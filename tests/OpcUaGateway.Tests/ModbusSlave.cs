@@ -8,15 +8,18 @@ namespace OpcUaGateway.Tests
 {
     /// <summary>
     /// A small Modbus TCP slave on loopback standing for a device: coils and holding registers,
-    /// answering function codes 1, 3, 5, 6, 15 and 16, and counting the requests it gets.
+    /// answering function codes 1, 3, 5, 6, 15 and 16 (or, when Mute, nothing), and counting the
+    /// requests it gets and the connections open to it.
     /// </summary>
     public sealed class ModbusSlave : IDisposable
     {
         private readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
         private readonly List<TcpClient> connections = new List<TcpClient>();
-        public readonly ushort[] Registers = new ushort[32];
+        public readonly ushort[] Registers = new ushort[256];
         public readonly bool[] Coils = new bool[32];
         public int Requests;
+        public int Open;
+        public bool Mute;
 
         public ModbusSlave()
         {
@@ -33,6 +36,7 @@ namespace OpcUaGateway.Tests
                 while (true)
                 {
                     TcpClient connection = listener.AcceptTcpClient();
+                    Interlocked.Increment(ref Open);
                     lock (connections)
                     {
                         connections.Add(connection);
@@ -57,6 +61,10 @@ namespace OpcUaGateway.Tests
                     byte[] pdu = new byte[(header[4] << 8 | header[5]) - 1];
                     stream.ReadExactly(pdu);
                     Interlocked.Increment(ref Requests);
+                    if (Mute)
+                    {
+                        continue;
+                    }
                     byte[] answer = Answer(pdu);
                     byte[] frame = new byte[7 + answer.Length];
                     Array.Copy(header, frame, 7);
@@ -69,6 +77,7 @@ namespace OpcUaGateway.Tests
             catch (Exception)
             {
                 connection.Close();
+                Interlocked.Decrement(ref Open);
             }
         }
 

@@ -19,6 +19,7 @@ namespace OpcUaGateway.Tests
     public class ServerTests
     {
         private const string Nodes =
+            "<Element Name=\"Loose\" DataType=\"Int32\" Writable=\"1\" Array=\"-1\" DefaultValue=\"7\" />" +
             "<TopElement Name=\"Plant\" Description=\"\"><Folder Name=\"Line\">" +
             "<Element Name=\"Speed\" DataType=\"Int16\" Writable=\"1\" Array=\"-1\" DefaultValue=\"5\" />" +
             "<Element Name=\"Label\" DataType=\"String\" Writable=\"1\" Array=\"-1\" DefaultValue=\"hello\" />" +
@@ -67,6 +68,8 @@ namespace OpcUaGateway.Tests
                 Assert.Equal("hello", client.Read("ns=2;s=Plant.Line.Label"));
                 Assert.Equal(new float[3], client.Read("ns=2;s=Plant.Line.Samples"));
                 Assert.Equal(true, client.Read("ns=2;s=Plant.Line.Locked"));
+                // A variable outside any folder.
+                Assert.Equal(7, client.Read("ns=2;s=Loose"));
             }
         }
 
@@ -166,6 +169,10 @@ namespace OpcUaGateway.Tests
                 // Writable="0" in the node file makes the variable read-only.
                 Assert.NotEqual(StatusCode.Good, writer.Write("ns=2;s=Plant.Line.Locked", false));
                 Assert.Equal(true, reader.Read("ns=2;s=Plant.Line.Locked"));
+                // Several at once: true only when every one is written.
+                Assert.True(writer.Write(new[] { "ns=2;s=Plant.Line.Speed", "ns=2;s=Loose" }, new object[] { (short)43, 8 }));
+                Assert.False(writer.Write(new[] { "ns=2;s=Plant.Line.Speed", "ns=2;s=Plant.Line.Locked" }, new object[] { (short)44, false }));
+                Assert.Equal((short)44, reader.Read("ns=2;s=Plant.Line.Speed"));
             }
         }
 
