@@ -51,7 +51,7 @@ namespace OpcUaGateway.ViewModel
                     var config = manager.GetConfig(Cons.Language);
                     if (config != null)
                     {
-                        if (config.Value == "cn")
+                        if (config.Value == Cons.Cn)
                         {
                             return true;
                         }

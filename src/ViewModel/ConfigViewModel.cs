@@ -160,8 +160,7 @@ namespace OpcUaGateway.ViewModel
                     };
                 }
 
-                var para_bool = AnonymousToken ? "1" : "0";
-                config.Value = para_bool;
+                config.Value = AnonymousToken ? "1" : "0";
                 _manager.Update(config);
 
             } else if (e.PropertyName == Cons.UserToken)
@@ -176,9 +175,7 @@ namespace OpcUaGateway.ViewModel
                     };
                 }
 
-                var para_bool = "0";
-                para_bool = UserToken ? "1" : "0";
-                config.Value =para_bool;
+                config.Value = UserToken ? "1" : "0";
                 _manager.Update(config);
             }
             else if (e.PropertyName == Cons.CertToken)
@@ -191,9 +188,7 @@ namespace OpcUaGateway.ViewModel
                         Key = Cons.CertToken
                     };
                 }
-                var para_bool = "0";
-                para_bool = CertToken ? "1" : "0";
-                config.Value = para_bool;
+                config.Value = CertToken ? "1" : "0";
                 _manager.Update(config);
             }
             else if (e.PropertyName == Cons.AnonymousOnlyRead)
@@ -206,9 +201,7 @@ namespace OpcUaGateway.ViewModel
                         Key = Cons.AnonymousOnlyRead
                     };
                 }
-                var para_bool = "0";
-                para_bool = AnonymousOnlyRead ? "1" : "0";
-                config.Value = para_bool;
+                config.Value = AnonymousOnlyRead ? "1" : "0";
                 _manager.Update(config);
             }
             else if (e.PropertyName == Cons.OpcUaServerPort)

@@ -157,7 +157,7 @@ namespace OpcUaGateway.ViewModel
            
         }
 
-        internal void Timer_Elapsed()
+        internal void StartGateway()
         {
             if (isAccomplish)
             {
@@ -418,11 +418,11 @@ namespace OpcUaGateway.ViewModel
                             modNode.ModbusRegisterType = SCADA.ModbusRegisterType.InputRegister;
                         modNode.DataType = opctuaNode.DataType;
                         modNode.IsArrary = opctuaNode.IsArrary;
-                        modNode.Name = Guid.NewGuid().ToString(); ;
+                        modNode.Name = Guid.NewGuid().ToString();
                         modNode.ArraryLength = opctuaNode.ArraryLength;
                         modNode.StringLength = opctuaNode.StringLength;
-                        var v = app.GetEquipment(BConstants.DevicePreName + node.ModbusId.ToString());
-                        v?.Nodes?.Add(modNode);
+                        var modbusEquipment = app.GetEquipment(BConstants.DevicePreName + node.ModbusId.ToString());
+                        modbusEquipment?.Nodes?.Add(modNode);
                         dicNode.Add(modNode.Name, opctuaNode.Name);
                         dicNode.Add(opctuaNode.Name, modNode.Name);
                     }

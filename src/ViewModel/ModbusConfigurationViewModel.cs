@@ -23,10 +23,10 @@ namespace OpcUaGateway.ViewModel
             {
                 snackbarService = ServiceLocator.Current.GetInstance<Wpf.Ui.SnackbarService>();
                 modbusManager = new ModbusManager();
-                var values4 = modbusManager.GetModbuses();
-                if (values4 != null && values4.Count > 0)
+                var modbuses = modbusManager.GetModbuses();
+                if (modbuses != null && modbuses.Count > 0)
                 {
-                    foreach (var modbus in values4)
+                    foreach (var modbus in modbuses)
                     {
                         ModbusInfoList.Add(modbus);
                     }
@@ -117,8 +117,8 @@ namespace OpcUaGateway.ViewModel
                 return new AnotherCommandImplementation(
                     (o) =>
                     {
-                        var query = new ModbusPage();
-                        query.Show();
+                        var page = new ModbusPage();
+                        page.Show();
                     });
             }
         }

@@ -71,8 +71,7 @@ namespace OpcUaGateway.ViewModel
         public ObservableCollection<ModbusInfo> GetEnabledModbuses()
         {
             ModbusManager modbusManager = new ModbusManager();
-            // The result is already materialised by ToArray, so the null check below never
-            // triggers for a null array.
+            // ToArray never returns null, so the null check below always passes.
             ModbusInfo[] modbusInfos = modbusManager.GetEnabledModbuses().ToArray();
             ObservableCollection<ModbusInfo> modbusItems = new ObservableCollection<ModbusInfo>();
             if (modbusInfos != null)
@@ -131,8 +130,6 @@ namespace OpcUaGateway.ViewModel
                 return;
             }
 
-            // The Element case returns first, so it must stay ahead of this test if Element
-            // derives from ObjectClass.
             if (node is ObjectClass)
             {
                 XElement nowElement = new XElement(XName.Get("Folder"));
@@ -236,8 +233,8 @@ namespace OpcUaGateway.ViewModel
         }
 
         /// <summary>
-        /// Finds a node by hash code and removes it from its parent's list. Only the first match is
-        /// removed, and leaves are not descended into.
+        /// Finds a node by hash code and removes it from its parent's list. Only the first match in a
+        /// list is removed, and leaves are not descended into.
         /// </summary>
         private void RemoveChildNode(NodeClass node, int tag)
         {
@@ -281,14 +278,14 @@ namespace OpcUaGateway.ViewModel
                     }
                     else
                     {
-                        NodeClass nodeClass1 = new NodeClass();
-                        nodeClass1.LoadByXmlElement(item);
+                        NodeClass childNode = new NodeClass();
+                        childNode.LoadByXmlElement(item);
                         if (nodeClass.NodeList == null)
                         {
                             nodeClass.NodeList = new ObservableCollection<NodeClass>();
                         }
-                        nodeClass.NodeList.Add(nodeClass1);
-                        LoadNodeXml(item, ref nodeClass1);
+                        nodeClass.NodeList.Add(childNode);
+                        LoadNodeXml(item, ref childNode);
                     }
                 }
                 else if (item.Name == "Folder")
@@ -325,14 +322,14 @@ namespace OpcUaGateway.ViewModel
             {
                 if (item.Name == "Folder" || item.Name == "TopElement")
                 {
-                    ObjectClass objectClass1 = new ObjectClass();
-                    objectClass1.LoadByXmlElement(item);
+                    ObjectClass childFolder = new ObjectClass();
+                    childFolder.LoadByXmlElement(item);
                     if (objectClass.NodeList == null)
                     {
                         objectClass.NodeList = new ObservableCollection<NodeClass>();
                     }
-                    objectClass.NodeList.Add(objectClass1);
-                    LoadNodeXml(item, ref objectClass1);
+                    objectClass.NodeList.Add(childFolder);
+                    LoadNodeXml(item, ref childFolder);
                 }
                 else if (item.Name == "Element")
                 {
@@ -488,7 +485,7 @@ namespace OpcUaGateway.ViewModel
             {
                 CurrentNode.NodeList = new ObservableCollection<NodeClass>();
             }
-            m_parentNode = CurrentNode; ;
+            m_parentNode = CurrentNode;
             CurrentNode = nodeClass;
             IsEdit = true;
             IsNewNode = true;
@@ -505,7 +502,7 @@ namespace OpcUaGateway.ViewModel
             {
                 CurrentNode.NodeList = new ObservableCollection<NodeClass>();
             }
-            m_parentNode = CurrentNode; ;
+            m_parentNode = CurrentNode;
             CurrentNode = objectClass;
             IsEdit = true;
             IsNewNode = true;
@@ -522,7 +519,7 @@ namespace OpcUaGateway.ViewModel
             {
                 CurrentNode.NodeList = new ObservableCollection<NodeClass>();
             }
-            m_parentNode = CurrentNode; ;
+            m_parentNode = CurrentNode;
             CurrentNode = element;
             IsEdit = true;
             IsNewNode = true;

@@ -6,7 +6,6 @@ using OpcUaGateway.Manager;
 using OpcUaGateway.Server;
 using System;
 using System.Collections.ObjectModel;
-using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
@@ -66,7 +65,7 @@ namespace OpcUaGateway.ViewModel
         public ServerViewModel(Logger _log)
         {
             log = _log;
-            SnackbarService =(Wpf.Ui.SnackbarService)ServiceLocator.Current.GetInstance<Wpf.Ui.SnackbarService>();
+            SnackbarService = ServiceLocator.Current.GetInstance<Wpf.Ui.SnackbarService>();
             // The polling thread is created here but only started by StartServer. It refreshes the
             // session list every 2000 ms and logs any exception so the loop keeps running.
             thread =new Thread(() =>
@@ -117,8 +116,6 @@ namespace OpcUaGateway.ViewModel
                 // Stops any running timer and server first, so the old instance releases the port
                 // before a new one binds to it.
                 ShutdownServer();
-                Stopwatch sw = new Stopwatch();
-                sw.Start();
                 // Drops the old application, so the timer and the session poller only ever see the
                 // new one.
                 application = null;
@@ -126,7 +123,6 @@ namespace OpcUaGateway.ViewModel
                 OpcUaStatus = Language.Strings.ServerViewModel_1;
                 server = new Master(application, this.opcUaPort, 10, 30, 100, log, 1048576);
                 server.Start();
-                sw.Stop();
                 // Every start creates a new timer. ShutdownServer only stops the previous timer,
                 // so each restart leaves one more stopped Timer object behind.
                 this.timer = new System.Timers.Timer(1000);
@@ -145,7 +141,7 @@ namespace OpcUaGateway.ViewModel
                     // gateway from this thread-pool thread.
                     Thread.Sleep(500);
                     MainViewModel mainViewModel = ServiceLocator.Current.GetInstance<MainViewModel>();
-                    mainViewModel.Timer_Elapsed();
+                    mainViewModel.StartGateway();
                 });
             }
             catch (Exception ex)

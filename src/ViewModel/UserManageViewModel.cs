@@ -30,7 +30,7 @@ namespace OpcUaGateway.ViewModel
             userManager = new UserManager();
             IList<User> users = userManager.GetUsers();
             // If GetUsers returns null, UserList stays null, and a later Add in
-            // ShowUserDialogCommand throws outside its try block.
+            // ShowUserDialogCommand throws inside its try block and is shown as an error.
             if(users != null)
             {
                 UserList = new ObservableCollection<User>();
@@ -95,7 +95,7 @@ namespace OpcUaGateway.ViewModel
                         // The dialog fields bind to this new User, so the values the user types
                         // are read straight back from it after the dialog closes.
                         stackPanel.DataContext = user;
-                        var id = await ServiceLocator.Current.GetInstance<Wpf.Ui.ContentDialogService>().ShowSimpleDialogAsync(
+                        var result = await ServiceLocator.Current.GetInstance<Wpf.Ui.ContentDialogService>().ShowSimpleDialogAsync(
                             new SimpleContentDialogCreateOptions()
                             {
                                 Title = Language.Strings.UserManageViewModel_1,
@@ -105,7 +105,7 @@ namespace OpcUaGateway.ViewModel
                             }
                         );
 
-                        if (id == ContentDialogResult.Primary)
+                        if (result == ContentDialogResult.Primary)
                         {
                             // Name and password are both required. An empty value shows an error
                             // and adds nothing.

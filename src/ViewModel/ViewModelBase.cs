@@ -47,7 +47,7 @@ namespace OpcUaGateway.ViewModel
             // receives the same ServerViewModel and the same services.
             SimpleIoc.Default.Register<ServerViewModel>();
             SimpleIoc.Default.Register<ContentDialogService>();
-            // Both view models cast or resolve Wpf.Ui.SnackbarService by its concrete type, so it
+            // The view models cast or resolve Wpf.Ui.SnackbarService by its concrete type, so it
             // must stay registered under that type.
             SimpleIoc.Default.Register<Wpf.Ui.SnackbarService>();
 
