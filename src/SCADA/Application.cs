@@ -207,8 +207,6 @@ namespace OpcUaGateway.SCADA
                         nd.ArraryLength = node.ArraryLength;
                         nd.DataType = node.DataType;
                         nd.FirstNotTriggerEvent = node.FirstNotTriggerEvent;
-                        nd.ArraryLength = node.ArraryLength;
-                        nd.FirstNotTriggerEvent = node.FirstNotTriggerEvent;
                     }
 
                 }
@@ -255,8 +253,8 @@ namespace OpcUaGateway.SCADA
             if (_equips != null && _equips.Count > 0)
             {
                 // Duplicate device names are rejected before any per-device check.
-                List<string> equipNames = _equips.GroupBy(x => x.Name).Where(x => x.Count() > 1).Select(x => x.Key).ToList();
-                if (equipNames.Count() > 0)
+                List<string> duplicateEquipNames = _equips.GroupBy(x => x.Name).Where(x => x.Count() > 1).Select(x => x.Key).ToList();
+                if (duplicateEquipNames.Count() > 0)
                 {
                     throw new Exception("通讯设备名称不能有重复，请检查");
                 }
@@ -316,8 +314,8 @@ namespace OpcUaGateway.SCADA
 
                     if (allNodes != null && allNodes.Count > 1)
                     {
-                        List<string> list = allNodes.GroupBy(x => x.Name).Where(x => x.Count() > 1).Select(x => x.Key).ToList();
-                        if (list.Count() >= 1)
+                        List<string> duplicateNodeNames = allNodes.GroupBy(x => x.Name).Where(x => x.Count() > 1).Select(x => x.Key).ToList();
+                        if (duplicateNodeNames.Count() >= 1)
                         {
                             throw new Exception("变量名称不能有重复，请检查");
                         }
@@ -402,19 +400,19 @@ namespace OpcUaGateway.SCADA
         /// </summary>
         private void CheckWriteDataType<T>(Node node, T value)
         {
-            string tempStr = node.DataType.ToString();
-            tempStr = tempStr == "Float" ? "Single" : tempStr;
-            Type tempType = Type.GetType("System." + tempStr);
+            string typeName = node.DataType.ToString();
+            typeName = typeName == "Float" ? "Single" : typeName;
+            Type systemType = Type.GetType("System." + typeName);
             if (!node.IsArrary)
             {
-                if (!tempType.IsEquivalentTo(typeof(T)))
+                if (!systemType.IsEquivalentTo(typeof(T)))
                 {
                     throw new Exception("写入的值类型和变量的数据类型不匹配，请检查");
                 }
             }
             else
             {
-                if (!tempType.MakeArrayType().IsEquivalentTo(typeof(T)))
+                if (!systemType.MakeArrayType().IsEquivalentTo(typeof(T)))
                 {
                     throw new Exception("写入的值类型和变量的数据类型不匹配，请检查");
                 }

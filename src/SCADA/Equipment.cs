@@ -113,11 +113,11 @@ namespace OpcUaGateway.SCADA
 
                     if (value)
                     {
-                        log.Info(Strings.DeviceConnected + Name + Strings.ConnectedSuccess);
+                        log.Info(Strings.Device + Name + Strings.ConnectedSuccess);
                     }
                     else
                     {
-                        log.Info(Strings.DeviceConnected + Name + Strings.LostConnect);
+                        log.Info(Strings.Device + Name + Strings.LostConnect);
                     }
                 }
 
@@ -140,13 +140,13 @@ namespace OpcUaGateway.SCADA
         /// <summary>
         /// 更新数据
         /// </summary>
-        internal void Update(CancellationToken cts)
+        internal void Update(CancellationToken token)
         {
             // Runs until the token is cancelled; each pass syncs state, reads every node or tries
             // one reconnect, then sleeps RefreshInterval milliseconds.
             while (true)
             {
-                if (cts.IsCancellationRequested)
+                if (token.IsCancellationRequested)
                 {
                     break;
                 }
@@ -162,7 +162,7 @@ namespace OpcUaGateway.SCADA
                         {
                             // Cancellation is also checked per node so a long node list stops
                             // mid-pass instead of finishing the whole read.
-                            if (cts.IsCancellationRequested)
+                            if (token.IsCancellationRequested)
                             {
                                 break;
                             }

@@ -40,9 +40,8 @@ namespace OpcUaGateway.SCADA
         /// </summary>
         void Write<T>(Node node, T value);
         /// <summary>
-        /// Generic read addressed by a string identifier plus integer arguments; unlike
-        /// ReadValue(Node), the shown contract does not say it raises ValueChanged, so callers
-        /// should use the returned value.
+        /// Generic read addressed by a string identifier plus integer arguments; it returns the
+        /// value and stores nothing in a node.
         /// </summary>
         T ReadValue<T>(string stringIdentifier, int[] args);
     }

@@ -307,10 +307,10 @@ namespace OpcUaGateway.SCADA
                         // characters. Everything from the first NUL onward is cut off, so padding
                         // never reaches the node value.
                         var stringValue = EasyModbus.ModbusClient.ConvertRegistersToString(node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2) : modbusClient.ReadInputRegisters(node.NumericIdentifier, node.StringLength / 2 + node.StringLength % 2), 0, node.StringLength + node.StringLength % 2);
-                        var hasEmptyStrIndex = stringValue.IndexOf('\0');
-                        if (hasEmptyStrIndex >= 0)
+                        var nulIndex = stringValue.IndexOf('\0');
+                        if (nulIndex >= 0)
                         {
-                            stringValue = stringValue.Substring(0, hasEmptyStrIndex); ;
+                            stringValue = stringValue.Substring(0, nulIndex);
                         }
                         node.Value = stringValue;
                     }
@@ -319,20 +319,20 @@ namespace OpcUaGateway.SCADA
                         // Each array element takes the same whole number of registers, and
                         // elements are laid out back to back with no gap.
                         int registerCount = node.StringLength / 2 + node.StringLength % 2;
-                        int startRegCount = registerCount * node.ArraryLength;
+                        int totalRegCount = registerCount * node.ArraryLength;
                         int[] intValue;
                         // Long string arrays are read in blocks of 120 registers at consecutive
                         // addresses. For example, 10 strings of 25 characters take 13 registers
                         // each, 130 in total, which is read as 120 and then 10.
-                        if (startRegCount > 120)
+                        if (totalRegCount > 120)
                         {
-                            int count = startRegCount % 120 > 0 ? startRegCount / 120 + 1 : startRegCount / 120;
+                            int count = totalRegCount % 120 > 0 ? totalRegCount / 120 + 1 : totalRegCount / 120;
                             IList<int> datas = new List<int>();
                             for (int i = 0; i < count; i++)
                             {
-                                if (startRegCount % 120 > 0 && i == count - 1)
+                                if (totalRegCount % 120 > 0 && i == count - 1)
                                 {
-                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, startRegCount % 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, startRegCount % 120))
+                                    foreach (var item in node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier + i * 120, totalRegCount % 120) : modbusClient.ReadInputRegisters(node.NumericIdentifier + i * 120, totalRegCount % 120))
                                     {
                                         datas.Add(item);
                                     }
@@ -349,7 +349,7 @@ namespace OpcUaGateway.SCADA
                         }
                         else
                         {
-                            intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, startRegCount) : modbusClient.ReadInputRegisters(node.NumericIdentifier, startRegCount);
+                            intValue = node.ModbusRegisterType == ModbusRegisterType.HoldingRegister ? modbusClient.ReadHoldingRegisters(node.NumericIdentifier, totalRegCount) : modbusClient.ReadInputRegisters(node.NumericIdentifier, totalRegCount);
                         }
 
 
@@ -360,10 +360,10 @@ namespace OpcUaGateway.SCADA
                             // rounded up to even so that it covers exactly the registers that
                             // element owns.
                             var stringValue = EasyModbus.ModbusClient.ConvertRegistersToString(intValue, registerCount * i, node.StringLength + node.StringLength % 2);
-                            var hasEmptyStrIndex = stringValue.IndexOf('\0');
-                            if (hasEmptyStrIndex >= 0)
+                            var nulIndex = stringValue.IndexOf('\0');
+                            if (nulIndex >= 0)
                             {
-                                stringValue = stringValue.Substring(0, hasEmptyStrIndex); ;
+                                stringValue = stringValue.Substring(0, nulIndex);
                             }
                             stringValues[i] = stringValue;
                         }
@@ -407,13 +407,11 @@ namespace OpcUaGateway.SCADA
                 {
                     if (!node.IsArrary)
                     {
-                        object v = value;
-                        modbusClient.WriteSingleCoil(node.NumericIdentifier, (bool)v);
+                        modbusClient.WriteSingleCoil(node.NumericIdentifier, (bool)(object)value);
                     }
                     else
                     {
-                        object v = value;
-                        modbusClient.WriteMultipleCoils(node.NumericIdentifier, (bool[])v);
+                        modbusClient.WriteMultipleCoils(node.NumericIdentifier, (bool[])(object)value);
                     }
                 }
                 else
@@ -518,25 +516,21 @@ namespace OpcUaGateway.SCADA
                             object v = value;
                             if (node.DataType == DataType.Int16)
                             {
-                                var intValue = (short)v;
                                 // Each value is widened to int before sending, so a negative Int16
                                 // or SByte is passed on as a negative int.
-                                modbusClient.WriteSingleRegister(node.NumericIdentifier, intValue);
+                                modbusClient.WriteSingleRegister(node.NumericIdentifier, (short)v);
                             }
                             else if (node.DataType == DataType.UInt16)
                             {
-                                var intValue = (ushort)v;
-                                modbusClient.WriteSingleRegister(node.NumericIdentifier, intValue);
+                                modbusClient.WriteSingleRegister(node.NumericIdentifier, (ushort)v);
                             }
                             else if (node.DataType == DataType.Byte)
                             {
-                                var intValue = (byte)v;
-                                modbusClient.WriteSingleRegister(node.NumericIdentifier, intValue);
+                                modbusClient.WriteSingleRegister(node.NumericIdentifier, (byte)v);
                             }
                             else if (node.DataType == DataType.SByte)
                             {
-                                var intValue = (sbyte)v;
-                                modbusClient.WriteSingleRegister(node.NumericIdentifier, intValue);
+                                modbusClient.WriteSingleRegister(node.NumericIdentifier, (sbyte)v);
                             }
                         }
                     }

@@ -123,7 +123,7 @@ public class Node
     /// </summary>
     private Node Clone()
     {
-        var node = new Node
+        return new Node
         {
             Name = Name,
             Value = Value,
@@ -141,7 +141,6 @@ public class Node
             FirstNotTriggerEvent = FirstNotTriggerEvent,
             Description = Description
         };
-        return node;
     }
 
     protected void OnPropertyChanged(string propertyName = null)

@@ -20,7 +20,7 @@ public class OpcUaCommunicationClient : ICommunicationClient, IDisposable
 
     public OpcUaCommunicationClient(string ip, int port,bool isUserToken,string username=null,string password=null)
     {
-        // The third argument, 200, is passed as is and its meaning is set inside OpcUaClient.
+        // The third argument, 200, is OpcUaClient's timeout, the same as its default.
         _client = new OpcUaClient(ip, port, 200);
 
         if (isUserToken)
@@ -114,13 +114,13 @@ public class OpcUaCommunicationClient : ICommunicationClient, IDisposable
             if (!type.IsArray) throw new Exception("非数组类型");
 
             //判断数组长度是否一致
-            var lengths = type.InvokeMember("Length", BindingFlags.GetProperty, null, value, null);
-            if (!(lengths is int) || (int)lengths != node.ArraryLength) throw new Exception("数组长度不一致");
+            var length = type.InvokeMember("Length", BindingFlags.GetProperty, null, value, null);
+            if (!(length is int) || (int)length != node.ArraryLength) throw new Exception("数组长度不一致");
         }
 
-        var rs = _client.Write(node.StringIdentifier, value);
+        var status = _client.Write(node.StringIdentifier, value);
 
         // Any status other than Good becomes an exception naming the node.
-        if (rs != StatusCode.Good) throw new Exception($"{node.Name} 写入失败" + $":{rs}");
+        if (status != StatusCode.Good) throw new Exception($"{node.Name} 写入失败" + $":{status}");
     }
 }

@@ -5,7 +5,7 @@ namespace OpcUaGateway.SCADA
     /// </summary>
     public static class Strings
     {
-        public const string DeviceConnected = "设备";
+        public const string Device = "设备";
         public const string ConnectedSuccess = "连接成功";
         public const string LostConnect = "断开连接";
         public const string CollectionNode = "采集节点";
