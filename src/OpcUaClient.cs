@@ -32,7 +32,7 @@ namespace OpcUaGateway
         }
 
         #region 属性
-        // <summary>
+        /// <summary>
         /// 是否已连接
         /// </summary>
         public bool IsConnected
@@ -52,7 +52,7 @@ namespace OpcUaGateway
                             new QualifiedName((ushort) 0, (string)null))
                     };
                     DataValue[] results;
-                    if (Read(ReadValueIds, out results) == (uint)StatusCode.Good)
+                    if (Read(ReadValueIds, out results) == StatusCode.Good)
                     {
                         return true;
                     }
@@ -103,9 +103,9 @@ namespace OpcUaGateway
                 base.Disconnect();
 
             StatusCode result = base.Connect();
-            if (result == (uint)StatusCode.Good)
+            if (result == StatusCode.Good)
             {
-                #region 获取服务信息,#并没啥用
+                #region 获取服务信息
                 //安全会话
                 OpenSecureChannel(MessageSecurityMode.None, SecurityPolicy.None, null);
                 //获取服务器描述信息对象
@@ -121,7 +121,7 @@ namespace OpcUaGateway
             #region 建立会话
             //创建会话，获取会话句柄
             result = CreateSession(ClientDescription, "Session0", 120);
-            if (result == (uint)StatusCode.Good)
+            if (result == StatusCode.Good)
             {
                 #region 激活会话
                 //会话有两种模式：1、匿名会话；2、已知用户会话
@@ -157,7 +157,7 @@ namespace OpcUaGateway
                             new UTF8Encoding().GetBytes(UserIdentity.Password), null),
                             new string[] { "none" });
                 }
-                if(result == (uint)StatusCode.Good)
+                if(result == StatusCode.Good)
                 {
                     CreateSubscribe();
                     return true;
@@ -193,13 +193,13 @@ namespace OpcUaGateway
                 ModifySubscription(subscriptionId, 0, 100, true, 0, out revisedTimeout);
 
                 MonitoredItemCreateResult[] results;
-                foreach (KeyValuePair<MonitoredItemCreateRequest, Action<object>> monitoredItemCreateList in MonitoredItemCreateList)
+                foreach (KeyValuePair<MonitoredItemCreateRequest, Action<object>> monitoredItem in MonitoredItemCreateList)
                 {
                     uint clientHandle = (uint)(MonitoredItemCreateResultList.Count + 1);
-                    CreateMonitoredItems(subscriptionId, TimestampsToReturn.Both, new MonitoredItemCreateRequest[] { monitoredItemCreateList.Key }, out results);
+                    CreateMonitoredItems(subscriptionId, TimestampsToReturn.Both, new MonitoredItemCreateRequest[] { monitoredItem.Key }, out results);
 
-                    this.MonitoredItemCreateResultList.Add(clientHandle, monitoredItemCreateList.Value);
-                    newMonitoredItemCreateList.Add(monitoredItemCreateList.Key, monitoredItemCreateList.Value);
+                    this.MonitoredItemCreateResultList.Add(clientHandle, monitoredItem.Value);
+                    newMonitoredItemCreateList.Add(monitoredItem.Key, monitoredItem.Value);
                 }
                 MonitoredItemCreateList = newMonitoredItemCreateList;
             }
@@ -301,10 +301,10 @@ namespace OpcUaGateway
             };
             DataValue[] results;
             StatusCode result = Read(ReadValueIds, out results);
-            if (result == (uint)StatusCode.Good)
+            if (result == StatusCode.Good)
             {
                 if (results[0].StatusCode == null
-                    || results[0].StatusCode == (uint)StatusCode.Good)
+                    || results[0].StatusCode == StatusCode.Good)
                 {
                     return results[0].Value;
                 }
@@ -336,7 +336,7 @@ namespace OpcUaGateway
             }
             DataValue[] results = null;
             StatusCode result = Read(ReadValueIds, out results);
-            if (result == (uint)StatusCode.Good)
+            if (result == StatusCode.Good)
             {
                 object[] datavalueArr = new object[results.Length];
                 for (int i = 0; i < results.Length; i++)
@@ -368,7 +368,7 @@ namespace OpcUaGateway
             };
             uint[] results;
             StatusCode result = Write(WriteValues, out results);
-            if (result == (uint)StatusCode.Good && results != null && results.Length > 0)
+            if (result == StatusCode.Good && results != null && results.Length > 0)
             {
                 result = (StatusCode)results[0];
             }
@@ -393,7 +393,7 @@ namespace OpcUaGateway
             }
             uint[] results;
             StatusCode result = Write(WriteValues, out results);
-            if (result == (uint)StatusCode.Good)
+            if (result == StatusCode.Good)
                 return results.All(x => x == (uint)StatusCode.Good);
             else
                 throw new Exception("写入错误：" + result.ToString());

@@ -9,7 +9,7 @@ namespace OpcUaGateway.Server
         public const string ConfigTagFilePath = "OpcUaNodes.xml";
         public const string SourceName = "TopElement";
         public const string FolderName = "Folder";
-        public const string PingName = "Element";
+        public const string ElementName = "Element";
         /// <summary> 节点id的路径分隔符 </summary>
         public const string SeparatorOpc = ".";
 
@@ -18,7 +18,7 @@ namespace OpcUaGateway.Server
         public const string TagType = "DataType";
         public const string TagAreaAccess = "Writable";
         public const string TagArrayDimensions = "Array";
-        public const string TagGuid = "DefaultValue";
+        public const string TagDefaultValue = "DefaultValue";
         /// <summary> 可写（也是 ConfigViewModel 保存的“是”） </summary>
         public const string ReadWrite = "1";
         #endregion
@@ -35,7 +35,7 @@ namespace OpcUaGateway.Server
         public const string UriApplicationDescription = "urn:localhost:OpcUaGateway";
         public const string UriProduct = "urn:OpcUaGateway";
         public const string ProgramName = "OPC UA Gateway";
-        public const string Local = "en-US";
+        public const string Locale = "en-US";
         public const string SubjectName = "CN=OpcUaGateway;O=OpcUaGateway";
         public const string ServerCertificatePath = "ServerCertificate.pem";
         public const string ServerKeyPath = "ServerPrivateKey.pem";
@@ -59,7 +59,7 @@ namespace OpcUaGateway.Server
         #region 日志
         public const string TagInvalid = "变量";
         public const string TagTypeInvalid = "没有数据类型";
-        public const string ErrorLoadGuid = "默认值解析失败：";
+        public const string ErrorLoadDefaultValue = "默认值解析失败：";
         public const string WatchPointExcluidoSessao = "删除超时会话：";
         public const string WatchPointSessionFalha = "会话检查失败：";
         public const string ErrorSessionCreate = "查找会话失败：";

@@ -54,7 +54,7 @@ namespace OpcUaGateway.Server
             m_applicationDescription = new ApplicationDescription(
                 Consts.UriApplicationDescription,
                 Consts.UriProduct,
-                new LocalizedText(Consts.ProgramName, Consts.Local),
+                new LocalizedText(Consts.ProgramName, Consts.Locale),
                 ApplicationType.Server,
                 null,
                 null,
@@ -114,17 +114,15 @@ namespace OpcUaGateway.Server
 
                 if (xel.Name == Consts.FolderName)
                 {
-                    NodeObject folder = null;
-                    folder = SetOpcUaFolder(parentNO, tagName, tagDesc);
+                    NodeObject folder = SetOpcUaFolder(parentNO, tagName, tagDesc);
                     SetTags(folder, xel);
                 }
                 else if (xel.Name == Consts.SourceName)
                 {
-                    NodeObject source = null;
-                    source = SetOpcUaFolder(parentNO, tagName, tagDesc);
+                    NodeObject source = SetOpcUaFolder(parentNO, tagName, tagDesc);
                     SetTags(source, xel);
                 }
-                else if (xel.Name == Consts.PingName)
+                else if (xel.Name == Consts.ElementName)
                 {
                     SetOpcUaSourceRoot(parentNO, xel);
                 }
@@ -220,7 +218,7 @@ namespace OpcUaGateway.Server
             }
             NodeId nodeTypes = new NodeId(0, nodeDataType);
 
-            AccessLevel access = (AccessLevel)((xel.Attribute(Consts.TagAreaAccess).Value == Consts.ReadWrite) ? AccessLevel.CurrentReadOrWrite : AccessLevel.CurrentRead);
+            AccessLevel access = xel.Attribute(Consts.TagAreaAccess).Value == Consts.ReadWrite ? AccessLevel.CurrentReadOrWrite : AccessLevel.CurrentRead;
 
             string arrayDimensions = xel.Attribute(Consts.TagArrayDimensions) == null ? "-1" : xel.Attribute(Consts.TagArrayDimensions).Value.Trim();
             List<uint> arrayDimensionList = null;
@@ -252,12 +250,12 @@ namespace OpcUaGateway.Server
                 valueRank = ValueRank.OneOrMoreDimensions;
             }
 
-            XAttribute guid = xel.Attribute(Consts.TagGuid);
-            string guidStr = string.Empty;
+            XAttribute defaultValueAttribute = xel.Attribute(Consts.TagDefaultValue);
+            string defaultValue = string.Empty;
 
-            if (guid != null)
+            if (defaultValueAttribute != null)
             {
-                guidStr = guid.Value;
+                defaultValue = defaultValueAttribute.Value;
             }
 
             NodeVariable newVariable = new NodeVariable(new NodeId(2, id),
@@ -278,55 +276,55 @@ namespace OpcUaGateway.Server
             object obj = null;
             if (nodeDataType == (uint)BuiltInTypeId.DoubleId)
             {
-                obj = SetOpcUaSourceRootEndNode<double>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<double>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.BoolId)
             {
-                obj = SetOpcUaSourceRootEndNode<bool>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<bool>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.DateTimeId)
             {
-                obj = SetOpcUaSourceRootEndNode<DateTime>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<DateTime>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.Int16Id)
             {
-                obj = SetOpcUaSourceRootEndNode<Int16>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<Int16>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.Int32Id)
             {
-                obj = SetOpcUaSourceRootEndNode<Int32>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<Int32>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.Int64Id)
             {
-                obj = SetOpcUaSourceRootEndNode<Int64>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<Int64>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.UInt16Id)
             {
-                obj = SetOpcUaSourceRootEndNode<UInt16>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<UInt16>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.UInt32Id)
             {
-                obj = SetOpcUaSourceRootEndNode<UInt32>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<UInt32>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.UInt64Id)
             {
-                obj = SetOpcUaSourceRootEndNode<UInt64>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<UInt64>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.FloatId)
             {
-                obj = SetOpcUaSourceRootEndNode<float>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<float>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.SByteId)
             {
-                obj = SetOpcUaSourceRootEndNode<SByte>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<SByte>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.ByteId)
             {
-                obj = SetOpcUaSourceRootEndNode<Byte>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<Byte>(newVariable, arrayDimensionList, defaultValue);
             }
             else if (nodeDataType == (uint)BuiltInTypeId.StringId)
             {
-                obj = SetOpcUaSourceRootEndNode<String>(newVariable, arrayDimensionList, guidStr);
+                obj = SetOpcUaSourceRootEndNode<String>(newVariable, arrayDimensionList, defaultValue);
             }
 
             AddAddressSpaceValue(newVariable.Id, obj);
@@ -345,15 +343,15 @@ namespace OpcUaGateway.Server
             AddressSpaceTable.TryAdd(newVariable.Id, newVariable);
         }
 
-        private object SetOpcUaSourceRootEndNode<T0>(NodeVariable newVariable, List<uint> arrayDimensionList, string guid = null)
+        private object SetOpcUaSourceRootEndNode<T0>(NodeVariable newVariable, List<uint> arrayDimensionList, string defaultValue = null)
         {
             if (arrayDimensionList == null)
             {
                 if (typeof(T0) == typeof(string))
                 {
-                    return guid;
+                    return defaultValue;
                 }
-                if (string.IsNullOrEmpty(guid))
+                if (string.IsNullOrEmpty(defaultValue))
                 {
                     return default(T0);
                 }
@@ -361,11 +359,11 @@ namespace OpcUaGateway.Server
                 {
                     try
                     {
-                        return (T0)typeof(T0).GetMethod("Parse", new Type[] { typeof(string) }).Invoke(null, new object[] { guid });
+                        return (T0)typeof(T0).GetMethod("Parse", new Type[] { typeof(string) }).Invoke(null, new object[] { defaultValue });
                     }
                     catch (Exception ex)
                     {
-                        m_logger.LogError(Consts.ErrorLoadGuid + ex.Message);
+                        m_logger.LogError(Consts.ErrorLoadDefaultValue + ex.Message);
                     }
                 }
             }
@@ -646,7 +644,7 @@ namespace OpcUaGateway.Server
                 new UserTokenPolicy(Consts.ServerRootUsername, UserTokenType.UserName, null, null, Types.SLSecurityPolicyUris[6])
                 }, Consts.UriApplicationDescription, 0);
 
-            EndpointDescription[] descriptions = new EndpointDescription[]
+            return new EndpointDescription[]
             {
                 ep1,
                 ep6,
@@ -656,8 +654,6 @@ namespace OpcUaGateway.Server
                 ep4,
                 ep9, ep3, ep8, ep2, ep7
             };
-
-            return descriptions;
         }
 
         public override ApplicationDescription GetApplicationDescription(string endpointUrlHint)
