@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Threading;
 using System.Globalization;
-using System.Threading;
 using OpcUaGateway.Common;
 using OpcUaGateway.Dao;
 using OpcUaGateway.Manager;

@@ -31,10 +31,8 @@ namespace OpcUaGateway
             // We want to display something right after the window is shown, so we execute navigation manually.
             Loaded += (sender, args) => RootNavigation.Navigate(typeof(Pages.ServerPage));
 
-            // NavigationFluent needs a place to present the extended controls and the dialogs itself.
-            // - NavigationFluent when instantiated by the Items and FooterItems sets itself as the provider.
-            // - WPF UI have some services that need reference to the provider.
-            // Inform the service provider that should use NavigationFluent as the view with controls.
+            // The dialog and snackbar services show their content in this window: dialogs in
+            // RootContentDialog, snackbars in SnackbarPresenter.
 
             CommonServiceLocator.ServiceLocator.Current.GetInstance<ContentDialogService>().SetDialogHost(RootContentDialog);
             CommonServiceLocator.ServiceLocator.Current.GetInstance<SnackbarService>().SetSnackbarPresenter(SnackbarPresenter);

@@ -20,12 +20,12 @@ namespace OpcUaGateway.Common
         public const string LicensePath = "License.db";
 
         /// <summary> 配置表 </summary>
-        public const string DatabaseSQL = "CREATE TABLE IF NOT EXISTS \"Config\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"Key\" TEXT, \"Value\" TEXT)";
+        public const string ConfigTableSQL = "CREATE TABLE IF NOT EXISTS \"Config\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"Key\" TEXT, \"Value\" TEXT)";
         /// <summary> 用户表 </summary>
-        public const string AddressDatabaseSQL = "CREATE TABLE IF NOT EXISTS \"User\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"Name\" TEXT, \"Password\" TEXT, \"IsAdmin\" INTEGER NOT NULL DEFAULT 0, \"Created\" DATETIME, \"Mark\" TEXT, \"IsOnlyRead\" INTEGER NOT NULL DEFAULT 0)";
+        public const string UserTableSQL = "CREATE TABLE IF NOT EXISTS \"User\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"Name\" TEXT, \"Password\" TEXT, \"IsAdmin\" INTEGER NOT NULL DEFAULT 0, \"Created\" DATETIME, \"Mark\" TEXT, \"IsOnlyRead\" INTEGER NOT NULL DEFAULT 0)";
         /// <summary> Modbus设备表 </summary>
-        public const string MODBUSDatabaseSQL = "CREATE TABLE IF NOT EXISTS \"ModbusInfo\" (\"id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"equipName\" TEXT, \"ip\" TEXT, \"port\" INTEGER, \"refreshInterval\" INTEGER, \"com\" TEXT, \"ModbusType\" INTEGER, \"endianType\" INTEGER, \"baudRate\" INTEGER, \"slaveId\" INTEGER, \"Parity\" INTEGER, \"StopBits\" INTEGER, \"isEnabled\" INTEGER, \"Connected\" INTEGER)";
+        public const string ModbusInfoTableSQL = "CREATE TABLE IF NOT EXISTS \"ModbusInfo\" (\"id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"equipName\" TEXT, \"ip\" TEXT, \"port\" INTEGER, \"refreshInterval\" INTEGER, \"com\" TEXT, \"ModbusType\" INTEGER, \"endianType\" INTEGER, \"baudRate\" INTEGER, \"slaveId\" INTEGER, \"Parity\" INTEGER, \"StopBits\" INTEGER, \"isEnabled\" INTEGER, \"Connected\" INTEGER)";
         /// <summary> 节点数据表 </summary>
-        public const string AddressMODBUSDatabaseSQL = "CREATE TABLE IF NOT EXISTS \"NodeData\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"NodeId\" TEXT, \"Value\" TEXT, \"DataType\" TEXT, \"Arrary\" TEXT)";
+        public const string NodeDataTableSQL = "CREATE TABLE IF NOT EXISTS \"NodeData\" (\"Id\" INTEGER PRIMARY KEY AUTOINCREMENT, \"NodeId\" TEXT, \"Value\" TEXT, \"DataType\" TEXT, \"Arrary\" TEXT)";
     }
 }

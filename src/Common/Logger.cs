@@ -63,7 +63,7 @@ namespace OpcUaGateway.Common
 				Logger.writeMark = true;
 				Logger.logDir = logDir;		
 				Logger.logQueue = new Queue<Msg>();
-				Thread t = new Thread(new ThreadStart(NewWirte));
+				Thread t = new Thread(new ThreadStart(WriteLoop));
 				t.IsBackground = true;//后台线程，不阻止进程退出
 				t.Start();
 			}
@@ -71,7 +71,7 @@ namespace OpcUaGateway.Common
 		/// <summary>
 		/// 写文件线程函数  
 		/// </summary>
-		private void NewWirte()
+		private void WriteLoop()
 		{
 			while(!isExit)//一直保持日志启动状态
 			{
@@ -100,11 +100,9 @@ namespace OpcUaGateway.Common
 		private string GetFileName()
 		{
 			DateTime now = DateTime.Now;
-			string filename="" ;
 			dayFlag = new System.DateTime(now.Year, now.Month, now.Day);
 			dayFlag = dayFlag.AddDays(1);
-			filename = "/yyyy-MM-dd'.log'";
-			return now.ToString(filename);
+			return now.ToString("/yyyy-MM-dd'.log'");
 		}
 
 		private void WriteToFile(Msg msg)

@@ -33,8 +33,8 @@ namespace OpcUaGateway.Dao
         {
             using (SqlSugarClient db = GetInstance())
             {
-                db.ExecuteCommand(Constants.DatabaseSQL, Array.Empty<SQLiteParameter>());
-                db.ExecuteCommand(Constants.AddressDatabaseSQL, Array.Empty<SQLiteParameter>());
+                db.ExecuteCommand(Constants.ConfigTableSQL, Array.Empty<SQLiteParameter>());
+                db.ExecuteCommand(Constants.UserTableSQL, Array.Empty<SQLiteParameter>());
 
             }
         }
@@ -43,8 +43,8 @@ namespace OpcUaGateway.Dao
         {
             using (SqlSugarClient db = GetInstance())
             {
-                db.ExecuteCommand(Constants.MODBUSDatabaseSQL, Array.Empty<SQLiteParameter>());
-                db.ExecuteCommand(Constants.AddressMODBUSDatabaseSQL, Array.Empty<SQLiteParameter>());
+                db.ExecuteCommand(Constants.ModbusInfoTableSQL, Array.Empty<SQLiteParameter>());
+                db.ExecuteCommand(Constants.NodeDataTableSQL, Array.Empty<SQLiteParameter>());
 
             }
         }

@@ -8,6 +8,6 @@ namespace OpcUaGateway.Entity
         public const string HoldingRegister = nameof(ModbusRegisterType.HoldingRegister);
         public const string Coil = nameof(ModbusRegisterType.Coil);
         public const string DiscreteInput = nameof(ModbusRegisterType.DiscreteInput);
-        public const string IntputRegister = nameof(ModbusRegisterType.InputRegister);
+        public const string InputRegister = nameof(ModbusRegisterType.InputRegister);
     }
 }

@@ -59,7 +59,7 @@ namespace OpcUaGateway.Entity
         private string array;
 
         /// <summary>
-        /// 是否数组
+        /// 数组长度（0 为非数组）
         /// </summary>
         public  string Array
         {
@@ -201,7 +201,7 @@ namespace OpcUaGateway.Entity
                 {
                     ModbusRegisterType = ModbusRegisterType.HoldingRegister;
                 }
-                else if (element.Attribute("ModbusRegisterType")?.Value == ModbusRegisterTypeString.IntputRegister)
+                else if (element.Attribute("ModbusRegisterType")?.Value == ModbusRegisterTypeString.InputRegister)
                 {
                     ModbusRegisterType = ModbusRegisterType.InputRegister;
                 }

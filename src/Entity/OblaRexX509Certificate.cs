@@ -67,9 +67,9 @@ namespace OpcUaGateway.Entity
         }
 
 
-        public ICommand DeleteCertificateCommand => new AnotherCommandImplementation(DelteteCert);
+        public ICommand DeleteCertificateCommand => new AnotherCommandImplementation(DeleteCert);
 
-        async void DelteteCert(object e)
+        async void DeleteCert(object e)
         {
             try
             {

@@ -95,7 +95,7 @@ namespace OpcUaGateway.Helpers
         /// Starts at DateTime.MinValue, so the first write from each instance triggers one cleanup
         /// pass.
         /// </summary>
-        private DateTime sourceDateTime;
+        private DateTime lastRemoveLogsDay;
 
         #endregion
 
@@ -179,7 +179,7 @@ namespace OpcUaGateway.Helpers
         /// Works out the file name for the current period from the current time, not the entry's
         /// time. For Daily, on 5 March at 14:00 the next boundary becomes 6 March at 00:00.
         /// </summary>
-        private string checkStageTime()
+        private string getLogFileName()
         {
             DateTime eventTime = DateTime.Now;
             string logFileTemplateFormat = a.bs.aov();
@@ -233,7 +233,7 @@ namespace OpcUaGateway.Helpers
 
                 // The file is opened in append mode and closed for every entry, so the current
                 // period's file is chosen anew each time and is not held open between writes.
-                CreateSream(dirPath);
+                CreateStream(dirPath);
                 logStream.Write(logEntry.LogTime.ToString(a.bs.cgi()));
                 logStream.Write(a.bs.cgj());
                 logStream.WriteLine(logEntry.LogMessage);
@@ -249,9 +249,9 @@ namespace OpcUaGateway.Helpers
 
         }
 
-        private void CreateSream(string dirPath)
+        private void CreateStream(string dirPath)
         {
-            logStream = new StreamWriter(dirPath + checkStageTime(), true, Encoding.UTF8);
+            logStream = new StreamWriter(dirPath + getLogFileName(), true, Encoding.UTF8);
         }
 
         /// <summary>
@@ -310,12 +310,12 @@ namespace OpcUaGateway.Helpers
 
             // Cleanup runs at most once per day per instance, on a separate thread so it does not
             // hold up the caller.
-            if (this.sourceDateTime < DateTime.Today)
+            if (this.lastRemoveLogsDay < DateTime.Today)
             {
                 Thread removeLogThread = new Thread(removeLogs);
                 removeLogThread.Start();
 
-                this.sourceDateTime = DateTime.Today;
+                this.lastRemoveLogsDay = DateTime.Today;
             }
         }
 

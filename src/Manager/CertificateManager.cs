@@ -26,13 +26,11 @@ namespace OpcUaGateway.Manager
 
             DirectoryInfo dir = new DirectoryInfo(certificateDir);
 
-            var fs = dir.GetFiles();
-            foreach (FileInfo file in fs)
+            foreach (FileInfo file in dir.GetFiles())
             {
                 if (file.Name.LastIndexOf(".der") != -1)
                 {
-                    OblaRexX509Certificate cert = new OblaRexX509Certificate(file);
-                    certs.Add(cert);
+                    certs.Add(new OblaRexX509Certificate(file));
                 }
             }
             return certs;

@@ -27,12 +27,12 @@ namespace OpcUaGateway.Manager
             }
             using (SqlSugarClient client = SugarDao.GetInstance())
             {
-                User user2 = (from q in (from q in client.Queryable<User>()
+                User dbUser = (from q in (from q in client.Queryable<User>()
                     where q.Name == user.Name
                     select q)
                     where q.Password == user.Password
                     select q).FirstOrDefault();
-                if (user2 != null)
+                if (dbUser != null)
                 {
                     return true;
                 }
@@ -51,9 +51,9 @@ namespace OpcUaGateway.Manager
             {
                 throw new ArgumentNullException("userName");
             }
-            using (SqlSugarClient value = SugarDao.GetInstance())
+            using (SqlSugarClient client = SugarDao.GetInstance())
             {
-                var user = (from q in value.Queryable<User>()
+                var user = (from q in client.Queryable<User>()
                             where q.Name == userName
                             select q).FirstOrDefault();
                 if (user == null)
@@ -67,9 +67,9 @@ namespace OpcUaGateway.Manager
         public User GetUser(string userName, string password)
         {
             User user = null;
-            using (SqlSugarClient value = SugarDao.GetInstance())
+            using (SqlSugarClient client = SugarDao.GetInstance())
             {
-                user = (from q in (from q in value.Queryable<User>()
+                user = (from q in (from q in client.Queryable<User>()
                                    where q.Name == userName
                                    select q)
                         where q.Password == password
@@ -119,8 +119,7 @@ namespace OpcUaGateway.Manager
             }
             using (SqlSugarClient client = SugarDao.GetInstance())
             {
-                object obj = client.Insert(user, true);
-                id = Convert.ToInt32(obj);
+                id = Convert.ToInt32(client.Insert(user, true));
             }
         }
 

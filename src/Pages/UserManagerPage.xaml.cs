@@ -59,9 +59,9 @@ namespace OpcUaGateway.Pages
                         ServiceLocator.Current.GetInstance<ViewModel.UserManageViewModel>().UserList.Remove(user);
                         _snackbarService.Show("OPCUa Gateway", "删除用户成功", ControlAppearance.Success, TimeSpan.FromSeconds(3));
                     }
-                    catch (Exception ebr)
+                    catch (Exception ex)
                     {
-                        _snackbarService.Show("删除用户失败", $"{ebr.Message}", ControlAppearance.Danger, TimeSpan.FromSeconds(5));
+                        _snackbarService.Show("删除用户失败", $"{ex.Message}", ControlAppearance.Danger, TimeSpan.FromSeconds(5));
                     }
                 }
                 user = null;
@@ -111,9 +111,9 @@ namespace OpcUaGateway.Pages
                         UserManager.Update(user);
                         _snackbarService.Show("OPCUa Gateway", "更改用户信息成功", ControlAppearance.Success, TimeSpan.FromSeconds(3));
                     }
-                    catch (Exception ebr)
+                    catch (Exception ex)
                     {
-                        _snackbarService.Show("更改用户信息失败", $"{ebr.Message}", ControlAppearance.Danger, TimeSpan.FromSeconds(5));
+                        _snackbarService.Show("更改用户信息失败", $"{ex.Message}", ControlAppearance.Danger, TimeSpan.FromSeconds(5));
                     }
                 }
                 else
