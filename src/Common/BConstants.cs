@@ -8,13 +8,13 @@ namespace OpcUaGateway.Common
         #region 节点文件（与 Resource.opcServerNodeXml、Consts.ConfigTagFilePath 一致）
         public const string PathXML = "OpcUaNodes.xml";
         public const string RootName = "OpcUaNodes";
-        public const string OPCNode = "TopElement";
+        public const string TopElementName = "TopElement";
         public const string FolderName = "Folder";
         public const string ElementName = "Element";
         /// <summary> 服务器节点id前缀：命名空间2的字符串id </summary>
-        public const string RootNode = "ns=2;s=";
+        public const string NodeIdPrefix = "ns=2;s=";
         /// <summary> 节点路径分隔符（与 Consts.SeparatorOpc 一致） </summary>
-        public const string PathNode = ".";
+        public const string PathSeparator = ".";
         #endregion
 
         #region 网关连接本机OPC UA服务

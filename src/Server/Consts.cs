@@ -7,7 +7,7 @@ namespace OpcUaGateway.Server
     {
         #region 节点文件（与 Resource.opcServerNodeXml、BConstants.PathXML 一致）
         public const string ConfigTagFilePath = "OpcUaNodes.xml";
-        public const string SourceName = "TopElement";
+        public const string TopElementName = "TopElement";
         public const string FolderName = "Folder";
         public const string ElementName = "Element";
         /// <summary> 节点id的路径分隔符 </summary>

@@ -117,7 +117,7 @@ namespace OpcUaGateway.Server
                     NodeObject folder = SetOpcUaFolder(parentNO, tagName, tagDesc);
                     SetTags(folder, xel);
                 }
-                else if (xel.Name == Consts.SourceName)
+                else if (xel.Name == Consts.TopElementName)
                 {
                     NodeObject source = SetOpcUaFolder(parentNO, tagName, tagDesc);
                     SetTags(source, xel);

@@ -370,18 +370,18 @@ namespace OpcUaGateway.ViewModel
 
             foreach (XElement element in rootXElement.Elements())
             {
-                if (element.Name == BConstants.FolderName || element.Name == BConstants.OPCNode)
+                if (element.Name == BConstants.FolderName || element.Name == BConstants.TopElementName)
                 {
                     NodeClass nodeClass = new NodeClass();
                     nodeClass.LoadByXmlElement(element);
                     if (preNodeName == null)
                     {
-                        Recursion(BConstants.RootNode + nodeClass.Name, element);
+                        Recursion(BConstants.NodeIdPrefix + nodeClass.Name, element);
                         continue;
                     }
                     else
                     {
-                        Recursion(preNodeName + BConstants.PathNode + nodeClass.Name, element);
+                        Recursion(preNodeName + BConstants.PathSeparator + nodeClass.Name, element);
                     }
                 }
                 else if (element.Name == BConstants.ElementName)
@@ -391,7 +391,7 @@ namespace OpcUaGateway.ViewModel
                     if (modbuses.Where(x => x.Id == node.ModbusId).Count() > 0)
                     {
                         var opctuaNode = new Node();
-                        opctuaNode.StringIdentifier = preNodeName + BConstants.PathNode + node.Name;
+                        opctuaNode.StringIdentifier = preNodeName + BConstants.PathSeparator + node.Name;
                         opctuaNode.NodeIdentifierType = NodeIdentifierType.String;
                         opctuaNode.IsWritable = true;
                         opctuaNode.FirstNotTriggerEvent = true;
